@@ -1,0 +1,64 @@
+using UnityEngine;
+using UnityEngine.UI;
+using VelriNex;
+using System;
+
+public class CharaPopupView : MonoBehaviour,IRecieverMessage {
+	private GameObject Img_Chara;
+	private Image uiImg_Chara;
+	private Text uiText_Title;
+	private Text uiText_Detail;
+	private Text uiText_Param;
+
+	public void OnRecieve(string callFuncName, GameObject sender, string param){
+		Debug.Log ("OnRecieve :" + callFuncName);
+		int selectNum = (int)SystemManager.instance.bind["selectNum"];
+		int charaEvo = (int)SystemManager.instance.bind["charaEvo"];
+
+		if (callFuncName == "OnTwitter") {
+			SNSManager.instance.PostToTwitter (Server.GetBind ("share_text_" + User.languageFile, 0), Server.GetBind ("share_url", 0),
+				Application.persistentDataPath + "/chara_popup/" + selectNum + "_" + charaEvo + ".png");
+		}
+		if (callFuncName == "OnFacebook") {
+			SNSManager.instance.PostToFacebook (Server.GetBind ("share_text_" + User.languageFile, 0), Server.GetBind ("share_url", 0), 
+				Application.persistentDataPath + "/chara_popup/" + selectNum + "_" + charaEvo + ".png");
+		}
+	}
+
+	void OnEnable(){
+		if (Img_Chara == null) {
+			Img_Chara = gameObject.FindDeep ("Img_Chara").gameObject;
+		}
+		if (uiImg_Chara == null) {
+			uiImg_Chara = gameObject.FindDeep ("Img_Chara").gameObject.GetComponent<Image>();
+		}
+		if (uiText_Title == null) {
+			uiText_Title = gameObject.FindDeep ("Text_Title").gameObject.GetComponent<Text>();
+		}
+		if (uiText_Detail == null) {
+			uiText_Detail = gameObject.FindDeep ("Text_Detail").gameObject.GetComponent<Text>();
+		}
+		if (uiText_Param == null) {
+			uiText_Param = gameObject.FindDeep ("Text_Param").gameObject.GetComponent<Text>();
+		}
+
+		int selectNum = (int)SystemManager.instance.bind["selectNum"];
+		int charaEvo = (int)SystemManager.instance.bind["charaEvo"];
+		Img_Chara.GetComponent<ImageSetterAfterLoading>().path = "chara_popup/" + selectNum + "_" + charaEvo;
+		Img_Chara.GetComponent<ImageSetterAfterLoading>().Load();
+
+		string[] charaEvoArr = ((string)App.chara [selectNum - 1] [(int)CHARA_CSV.TITLE]).Split ('|');
+		int lv = (int)App.charaNum [selectNum-1];
+		uiText_Title.text = charaEvoArr [charaEvo - 1]+" lv."+lv;
+
+		uiText_Detail.text = App.Rep(App.chara [selectNum - 1][(int)CHARA_CSV.DETAIL]);
+		if (selectNum == 1) {
+			uiText_Param.text = App.FormatDoubleUnit((double)App.touchPower,false) +App.GetLang("touchpower");
+		} else {
+			uiText_Param.text = App.FormatDoubleUnit((double)App.charaSpeed [selectNum-1],false)+App.GetLang("dps");
+		}
+	}
+
+
+
+}

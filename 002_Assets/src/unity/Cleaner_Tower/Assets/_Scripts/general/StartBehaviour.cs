@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class StartBehaviour : MonoBehaviour {
+	void Update () {
+        if (ManagerManager.instance.isInitedAllManager)
+        {
+            Application.LoadLevel("Title");
+        }
+    }
+}
