@@ -20,6 +20,10 @@ public class GameServer
 
 	public string Url { get; private set; }
 
+	// 端末がアプリを離れていた時間を試すため、時計を進められる（秒）
+	public long clockOffset;
+	DateTimeOffset Now { get { return DateTimeOffset.UtcNow.AddSeconds(clockOffset); } }
+
 	public static GameServer Start(int port, string dataRoot)
 	{
 		if (port == 0)
@@ -123,11 +127,11 @@ public class GameServer
 		{
 			if (path == "time.php")
 			{
-				AnswerText(context, DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString());
+				AnswerText(context, Now.ToUnixTimeSeconds().ToString());
 			}
 			else if (path == "time_format.php")
 			{
-				AnswerText(context, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+				AnswerText(context, Now.LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
 			}
 			else
 			{
@@ -154,7 +158,7 @@ public class GameServer
 			chips[uid] = balance;
 			status = 1;
 		}
-		return status + "|" + balance + "|0|" + DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		return status + "|" + balance + "|0|" + Now.ToUnixTimeSeconds();
 	}
 
 	void AnswerFile(HttpListenerContext context, string relPath)

@@ -46,6 +46,7 @@ public class CameraUtility : MonoBehaviour {
 
 		fixedCamera = GetComponent<Camera> ();
 		fixedCamera.rect = calc_aspect(ContentWidth, ContentHeight, out resolutionScale);
+		SceneInit();
 	}
 
 	//비율을 적용한 rect 계산

@@ -299,7 +299,7 @@ public class GameRoot : MonoBehaviour
     {
         
         double damage = VelriNex.App.prodSpeed * Time.deltaTime;
-        VelriNex.App.isClearAnim = VelriNex.App.AddDamage(-damage);
+        VelriNex.App.isClearAnim = VelriNex.App.AddDamage(-damage, false);
         if(damage > VelriNex.App.highDamage)
         {
             VelriNex.App.highDamage = damage;

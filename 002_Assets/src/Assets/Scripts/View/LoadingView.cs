@@ -58,5 +58,6 @@ public class LoadingView : MonoBehaviour
 		} else {
 			Text_Progress.text = (ZipDownloader.instance.downloadProgressMax - ZipDownloader.instance.downloadProgress) + "/" + ZipDownloader.instance.downloadProgressMax;
 		}
+		if (App.isFinish) Application.LoadLevel("Main");
 	}
 }

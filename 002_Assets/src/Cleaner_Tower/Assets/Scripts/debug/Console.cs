@@ -66,6 +66,7 @@ public class Console : MonoBehaviour {
 		stb.AppendLine ("CollectMemSize:" + m_CollectMemSize);
 		stb.AppendLine ("CollectDeltaTime:" + (m_CollectDeltaTime)+"/"+(m_LastCollectDeltaTime));
 		stb.AppendLine ("AllocRate:" + m_AllocRate);
+		TM.text = stb.ToString();
 	}
 
 	// ステータスを取得する

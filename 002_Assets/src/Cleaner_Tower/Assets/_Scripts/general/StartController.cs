@@ -278,6 +278,8 @@ public class StartController : MonoBehaviour
         yield return StartCoroutine(LoadCSV());
 
         InitAppData();
+        User.Load();
+        UserDataManager.instance.UserToApp();
 
         // 起動時のこれ▽で落ちるので以下の処理を追記
         App.item[1][0] = "1";
@@ -286,6 +288,7 @@ public class StartController : MonoBehaviour
         App.chara[1][0] = "1";
 
         yield return null;
+        App.isFinish = true;
     }
 
 }
