@@ -63,13 +63,13 @@ public class DialogManager : MonoBehaviour {
 		Dialog d = openDialogs[0];
 		openDialogs.RemoveAt(0);
 		bool res = d.kind == Kind.Submit || yes;
-		Debug.Log("[Dialog] answered " + (d.kind == Kind.Submit ? closeLabel : (res ? yesLabel : noLabel)) + ": " + d.title);
+		Debug.Log("[Dialog] answered " + (d.kind == Kind.Submit ? closeLabel : (res ? yesLabel : noLabel)));
 		d.callback(res);
 	}
 
 	private void Open(Kind kind, string title, string msg, Action<bool> callback) {
 		openDialogs.Add(new Dialog(kind, title, msg, callback));
 		string buttons = kind == Kind.Submit ? "[" + closeLabel + "]" : "[" + yesLabel + "] [" + noLabel + "]";
-		Debug.Log("[Dialog] " + title + "\n" + msg + "\n" + buttons);
+		Debug.Log("[Dialog] " + (title.Length > 0 ? title + "\n" : string.Empty) + msg + "\n" + buttons);
 	}
 }

@@ -1,0 +1,59 @@
+// Test helper: one game-server stand-in for the run, and a fresh device (data folder, id) for each boot.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class Play
+{
+	public static readonly GameServer server;
+	public static readonly List<string> log = new List<string>();
+	public static string dataPath;
+
+	static Play()
+	{
+		var dir = AppDomain.CurrentDomain.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "data", "spapp_gp"))) dir = Path.GetDirectoryName(dir);
+		server = GameServer.Start(0, Path.Combine(dir, "data"));
+		Program.server = server;
+		Runtime.log = TextWriter.Null;
+		Application.logMessageReceived += (message, trace, type) => log.Add(type == LogType.Log ? message : type + ": " + message);
+	}
+
+	// 新しい端末で起動してタイトルまで
+	public static void Boot(SystemLanguage language = SystemLanguage.English)
+	{
+		dataPath = Path.Combine(Path.GetTempPath(), "legendhero-test-" + Guid.NewGuid().ToString("N"));
+		Runtime.deviceId = Guid.NewGuid().ToString("N");
+		Restart(language);
+	}
+
+	// 同じ端末のまま再起動
+	public static void Restart(SystemLanguage language = SystemLanguage.English)
+	{
+		log.Clear();
+		Program.Boot(server.Url, dataPath, language);
+	}
+
+	// タイトルをタップしてゲーム画面へ
+	public static void ToGame()
+	{
+		Boot();
+		Run("tap Bt_Bg");
+		Assert.True(Runtime.RunUntil(() => Application.loadedLevelName == "Main", 10));
+		Runtime.Frames(2);
+	}
+
+	public static string Run(string command) { return Program.Run(command); }
+
+	public static bool Logged(string part) { return log.Any(l => l.Contains(part)); }
+
+	public static void NoErrors()
+	{
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+	}
+}
