@@ -109,7 +109,7 @@ public static class Program
 			Input.SetMouse(point, true);
 			Runtime.Frame();
 			Input.SetMouse(point, false);
-			Runtime.Frames(2);
+			Runtime.Frames(3);
 		}
 		else if (button != null && button.enabled && button.interactable)
 		{

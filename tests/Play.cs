@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using VelriNex;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +37,9 @@ public static class Play
 	public static void Restart(SystemLanguage language = SystemLanguage.English)
 	{
 		log.Clear();
+		// 新しいプロセスと同じに：ゲームとプラグインの static を初期値に戻す
+		foreach (var type in new[] { typeof(App), typeof(DialogManager) }.SelectMany(t => t.Assembly.GetTypes()))
+			if (type.TypeInitializer != null && !type.ContainsGenericParameters) type.TypeInitializer.Invoke(null, null);
 		Program.Boot(server.Url, dataPath, language);
 	}
 
