@@ -209,7 +209,8 @@ namespace UnityEngine
 				objects.Remove(go);
 				return;
 			}
-			var comp = (Component)obj;
+			var comp = obj as Component;
+			if (comp == null) { obj.destroyed = true; return; }
 			DestroyComponent(comp);
 			comp.go.components.Remove(comp);
 		}
