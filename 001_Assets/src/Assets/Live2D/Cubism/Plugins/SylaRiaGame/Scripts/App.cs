@@ -252,6 +252,7 @@ namespace VelriNex {
 		//単位　ここから下関数
 		public static string FormatUnit(double x,bool isFloatingPoint = false){
 
+			double v = x;
 			int cnt = 0;
 			while (Math.Floor (x) >= 10000) {
 				x /= 10000;
@@ -265,7 +266,7 @@ namespace VelriNex {
 					return x.ToString ("0");
 				}
 			} else if( cnt >= unit.Length){
-				return x.ToString("E");
+				return v.ToString("E");
 			} else {
 				return Math.Floor (x).ToString () + unit [cnt];
 			}
@@ -274,6 +275,7 @@ namespace VelriNex {
 
 		public static string FormatDoubleUnit(double x,bool isFloatingPoint = false){
 
+			double v = x;
 			int cnt = 0;
 			while (Math.Floor (x) >= 10000) {
 				x /= 10000;
@@ -287,7 +289,7 @@ namespace VelriNex {
 					return x.ToString ("0");
 				}
 			} else if( cnt >= unit.Length){
-				return x.ToString("E");
+				return v.ToString("E");
 			} else {
 				double a = Math.Floor (x);
 				double b = Math.Floor (x*10000 - a*10000);
