@@ -240,19 +240,18 @@ public class RuleTests
 	public void ASpendBelowZeroLeavesTheChipBalance()
 	{
 		Play.Boot();
-		int calls = 0;
-		ServerManager.instance.ChipAPI("addchip", 3, res => calls++);
+		ServerManager.instance.ChipAPI("addchip", 3, null);
 		Assert.True(Runtime.RunUntil(() => DialogManager.instance.OpenDialogs.Count > 0, 10));
 		Assert.Contains("dialog: You got 3 chips!", Play.Run("show"));
 		Play.Run("yes");
+		int calls = 0;
 		ServerManager.instance.ChipAPI("buy", -5, res => calls++);
 		ServerManager.instance.ChipAPI("login", 0, res => calls++);
-		var ok = Runtime.RunUntil(() => calls == 3, 10);
-		File.WriteAllLines("/tmp/t3log.txt", Play.log);
-		Assert.True(ok);
+		Assert.True(Runtime.RunUntil(() => calls == 2, 10));
 		Assert.Equal(3, User.chip);
 		ServerManager.instance.ChipAPI("buy", -2, res => calls++);
-		Assert.True(Runtime.RunUntil(() => calls == 4, 10));
+		Assert.True(Runtime.RunUntil(() => calls == 3, 10));
 		Assert.Equal(1, User.chip);
+		Assert.Empty(DialogManager.instance.OpenDialogs);
 	}
 }
