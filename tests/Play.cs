@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using VelriNex;
 using Xunit;
@@ -37,9 +38,15 @@ public static class Play
 	public static void Restart(SystemLanguage language = SystemLanguage.English)
 	{
 		log.Clear();
-		// 新しいプロセスと同じに：ゲームとプラグインの static を初期値に戻す
+		// 新しいプロセスと同じに：ゲームとプラグインの static を既定値にしてから初期化子を走らせ直す
+		// （= 0 や = null の初期化子はコンパイラが省くので、初期化子だけでは前の起動の値が残る）
 		foreach (var type in new[] { typeof(App), typeof(DialogManager) }.SelectMany(t => t.Assembly.GetTypes()))
-			if (type.TypeInitializer != null && !type.ContainsGenericParameters) type.TypeInitializer.Invoke(null, null);
+		{
+			if (type.ContainsGenericParameters) continue;
+			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			if (type.TypeInitializer != null) type.TypeInitializer.Invoke(null, null);
+		}
 		Program.Boot(server.Url, dataPath, language);
 	}
 

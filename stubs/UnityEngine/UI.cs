@@ -55,11 +55,11 @@ namespace UnityEngine.EventSystems
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-		// 対象の、T を実装するすべてのコンポーネントに送る
+		// 対象の、T を実装するコンポーネントのうち、有効なもの (isActiveAndEnabled) に送る (Unity と同じ)
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
 		{
 			if (target == null) return false;
-			var handlers = target.GetComponents<T>();
+			var handlers = target.GetComponents<T>().Where(h => !(h is Behaviour) || ((Behaviour)(object)h).isActiveAndEnabled).ToArray();
 			foreach (var h in handlers)
 			{
 				try { functor(h, eventData); }
