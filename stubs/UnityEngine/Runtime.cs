@@ -50,8 +50,9 @@ namespace UnityEngine
 			{
 				if (!Live(b) || b.started) continue;
 				b.started = true;
-				var routine = Call(b, "Start", new object[0], true) as IEnumerator;
-				if (routine != null) StartCoroutine(b, routine);
+				object routine;
+				TryCall(b, "Start", new object[0], out routine);
+				if (routine is IEnumerator) StartCoroutine(b, (IEnumerator)routine);
 			}
 			foreach (var b in behaviours.ToArray())
 				if (Live(b) && b.started) Call(b, "Update", new object[0]);
@@ -351,13 +352,6 @@ namespace UnityEngine
 		{
 			object result;
 			return TryCall(b, name, args, out result);
-		}
-
-		static object Call(MonoBehaviour b, string name, object[] args, bool returnValue)
-		{
-			object result;
-			TryCall(b, name, args, out result);
-			return result;
 		}
 
 		static bool TryCall(MonoBehaviour b, string name, object[] args, out object result)
