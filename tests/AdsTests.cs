@@ -9,7 +9,7 @@ public class AdsTests
 {
 	static GameObject Indicator { get { return IndicatorManager.instance.indicator; } }
 
-	static bool GameRuns { get { return GameObject.Find("Canvas").GetComponent<GameRoot>().enabled; } }
+	static bool GameRuns { get { return GameObject.Find("Canvas").GetComponent<GR>().enabled; } }
 
 	// The indicator covers and the game stands still until the stand-in has shown the ad; then all runs again.
 	static void AdShownWhileThePlayWaits(string type)
@@ -47,6 +47,7 @@ public class AdsTests
 		Play.Run("tap Bt_Bg");
 		Assert.Equal(hp, App.enemyHP);
 		AdShownWhileThePlayWaits("tap_inter");
+		Assert.False(Play.Logged("InterstitialAd.Destroy")); // 見せた広告は後のフレームで壊さない
 		Play.NoErrors();
 	}
 
@@ -110,11 +111,12 @@ public class AdsTests
 		admob.ShowBannerADX("adx-banner");
 		admob.HideBannerADX();
 		admob.ShowInterstitialADX("adx-inter");
+		Assert.True(Indicator.activeSelf);
+		Assert.True(Runtime.RunUntil(() => !Indicator.activeSelf && GameRuns, 1));
 		var banner = Server.GetBind("admob_banner");
 		Assert.Equal(new[] { "BannerView.Show " + banner, "BannerView.Hide " + banner, "BannerView.Show adx-banner",
 			"BannerView.Hide adx-banner", "InterstitialAd.Show adx-inter" },
 			Play.log.Skip(from).Where(l => l.Contains(".Show ") || l.Contains(".Hide ")).Select(l => l.Substring(8)));
-		Assert.True(Runtime.RunUntil(() => !Indicator.activeSelf && GameRuns, 1));
 		admob.HideInterstitialADX();
 		Assert.True(Play.Logged("[AdMob] InterstitialAd.Destroy adx-inter"));
 		Play.Run("wait 4"); // past the ADX time-out, which leaves a shown ad alone
@@ -152,6 +154,14 @@ public class AdsTests
 		Assert.False(amoad.indicator.activeSelf);
 		Assert.True(GameRuns);
 		Assert.Equal(1f, Time.timeScale);
+
+		// 設定にバナーの ID が無くても、インタースティシャルのために初期化は終わる
+		Server.bind["amoad_banner_sid"] = string.Empty;
+		AD_AMoAdManager.ins = null;
+		var noBanner = new GameObject().AddComponent<AD_AMoAdManager>();
+		noBanner.indicator = amoad.indicator;
+		Assert.True(Runtime.RunUntil(() => noBanner.isInited, 1));
+		Assert.False(noBanner.isRegistBanner);
 	}
 
 	[Fact]

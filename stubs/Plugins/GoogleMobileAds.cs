@@ -1,7 +1,9 @@
 // Stand-in for the Google Mobile Ads (AdMob) Unity SDK, namespace GoogleMobileAds.Api.
-// No ad service is reached: a requested ad loads at once, a shown interstitial or reward video
-// is closed right after it opens, and a finished reward video pays the fixed reward below.
+// No ad service is reached: a requested ad loads at once (an interstitial on the next frame, as the
+// SDK's events come after LoadAd returns), a shown interstitial or reward video is closed right after it
+// opens, and a finished reward video pays the fixed reward below.
 using System;
+using System.Collections;
 using UnityEngine;
 
 // 失敗やアプリ離脱はここでは起きない
@@ -77,8 +79,10 @@ namespace GoogleMobileAds.Api {
 
 		public void LoadAd(AdRequest request) {
 			Debug.Log("[AdMob] InterstitialAd.LoadAd " + adUnitId);
-			loaded = true;
-			if(OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
+			AdEvents.NextFrame(() => {
+				loaded = true;
+				if(OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
+			});
 		}
 
 		public bool IsLoaded() { return loaded; }
@@ -95,6 +99,25 @@ namespace GoogleMobileAds.Api {
 		public void Destroy() {
 			Debug.Log("[AdMob] InterstitialAd.Destroy " + adUnitId);
 			loaded = false;
+		}
+	}
+
+	// SDK のイベントを次のフレームで呼ぶ
+	class AdEvents : MonoBehaviour {
+		static AdEvents runner;
+
+		public static void NextFrame(Action raise) {
+			if(runner == null) {
+				var go = new GameObject("AdMobEvents");
+				DontDestroyOnLoad(go);
+				runner = go.AddComponent<AdEvents>();
+			}
+			runner.StartCoroutine(Raise(raise));
+		}
+
+		static IEnumerator Raise(Action raise) {
+			yield return null;
+			raise();
 		}
 	}
 

@@ -10,7 +10,6 @@ public class AdManager : MonoBehaviour {
     public string interstitial_type = string.Empty;
 
     private float deactiveTimer;        // この時間が残っている間はインタースティシャルを出さない
-    private bool isWaitAdMobInter;      // AdMobのインタースティシャルの終わりを待っている
 
     /*
     インタースティシャル表示 (type: tap_inter など)
@@ -23,7 +22,6 @@ public class AdManager : MonoBehaviour {
         if (Server.GetBind("admob_" + type) != string.Empty)
         {
             interstitial_type = type;
-            isWaitAdMobInter = true;
             AD_AdMob.ins.StartCoroutine(AD_AdMob.ins.ShowInterstitial());
         }
         else if (Server.GetBind("amoad_" + type.Replace("_inter", string.Empty) + "_interstitial_sid") != string.Empty)
@@ -51,8 +49,6 @@ public class AdManager : MonoBehaviour {
     */
     public void DelayInterCallback()
     {
-        if (!isWaitAdMobInter) return;
-        isWaitAdMobInter = false;
         Time.timeScale = 1f;
         DeactiveInterstitial(1f);
     }

@@ -265,7 +265,7 @@ public class AD_AMoAdManager : MonoBehaviour
 
         timePauser = new TimePauser();
 
-        while (Server.GetBind("amoad_banner_sid") == string.Empty) yield return null;
+        while (Server.bind == null) yield return null;
 
         bannerSID = Server.GetBind("amoad_banner_sid");
 

@@ -248,9 +248,9 @@ public class AD_AdMob : MonoBehaviour {
         {
             yield return null;
             if (AdManager.instance == null) continue;
+            if (!isInterstitialShow) continue;
             if (!interstitial.ContainsKey(AdManager.instance.interstitial_type)) { Interruption(); continue; }
             if (interstitial[AdManager.instance.interstitial_type] == null) { Interruption(); continue; }
-            if (!isInterstitialShow) { Interruption(); continue; }
 
             if (timeoutTimer <= 0.0f)
             {
@@ -259,7 +259,7 @@ public class AD_AdMob : MonoBehaviour {
             }
             else
             {
-                timeoutTimer -= 0.03f;
+                timeoutTimer -= 1f;
                 if (timeoutTimer <= 0f || Application.internetReachability == NetworkReachability.NotReachable)
                 {
                     ServerManager.instance.ServerErrorDialog();
