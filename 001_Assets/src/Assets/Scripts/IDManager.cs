@@ -131,6 +131,7 @@ public class IDManager : MonoBehaviour
         randomID = Guid.NewGuid().ToString("N").Substring(0, 12);
         deviceID = SystemInfo.deviceUniqueIdentifier;
 
+#if UNITY_ANDROID && !UNITY_EDITOR
         AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject playerActivityContext = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
@@ -139,6 +140,7 @@ public class IDManager : MonoBehaviour
 
         trackingID = advertisingIdInfo.Call<string>("getId").ToString();
         limitAdvertising = advertisingIdInfo.Call<bool>("isLimitAdTrackingEnabled");
+#endif
 
         StartCoroutine(StartTracking());
 
@@ -202,7 +204,7 @@ public class IDManager : MonoBehaviour
 
     IEnumerator _EndTracking(int pid, int pvalue)
     {
-        Uri uri = new Uri("http://tracking-server.example/analytics/tracking_analytics_end.php?pid=" + pid + "&game=" + gamecode + "&platform=" + platform + "&uid=" + SystemInfo.deviceUniqueIdentifier+"&pvalue="+pvalue);
+        Uri uri = new Uri("https://tracking-server.example/analytics/tracking_analytics_end.php?pid=" + pid + "&game=" + gamecode + "&platform=" + platform + "&uid=" + SystemInfo.deviceUniqueIdentifier+"&pvalue="+pvalue);
         WWW www = new WWW(uri.AbsoluteUri);
         yield return www;
         Debug.Log("Send Success PID: " + pid);
@@ -212,7 +214,7 @@ public class IDManager : MonoBehaviour
     {
         while (trackingID == string.Empty) yield return null;
 
-        Uri uri = new Uri("http://tracking-server.example/analytics/tracking_analytics_start.php?pids=1|2&game=" + gamecode + "&platform=" + platform + "&uid=" + SystemInfo.deviceUniqueIdentifier + "&tid=" + trackingID);
+        Uri uri = new Uri("https://tracking-server.example/analytics/tracking_analytics_start.php?pids=1|2&game=" + gamecode + "&platform=" + platform + "&uid=" + SystemInfo.deviceUniqueIdentifier + "&tid=" + trackingID);
         WWW www = new WWW(uri.AbsoluteUri);
         yield return www;
         if (www.error != null)

@@ -9,15 +9,15 @@ namespace VelriNex {
 
 		public static Dictionary<string,int> useKeyCheck;
 
-        public static string SERVER_ROOT = "http://game-server.example/spapp_gp";
-        public static string AMS_UPLOAD = "http://game-server.example/spapp_gp/upload.php";
-        public static string AMS_DOWNLOAD = "http://game-server.example/spapp_gp/download.php";
-        public static string AMS_TIME = "http://game-server.example/spapp_gp/time.php";
-        public static string AMS_TIMEFORMAT = "http://game-server.example/spapp_gp/time_format.php";
+        public static string SERVER_ROOT = "https://game-server.example/spapp_gp";
+        public static string AMS_UPLOAD = "https://game-server.example/spapp_gp/upload.php";
+        public static string AMS_DOWNLOAD = "https://game-server.example/spapp_gp/download.php";
+        public static string AMS_TIME = "https://game-server.example/spapp_gp/time.php";
+        public static string AMS_TIMEFORMAT = "https://game-server.example/spapp_gp/time_format.php";
         
 		public static string APP_ROOT_DIRECTORY = "legendhero";
-		public static string APP_ROOT = "http://game-server.example/spapp_gp/"+APP_ROOT_DIRECTORY;
-        public static string AMS_CHIP_API = "http://game-server.example/spapp_gp/" + APP_ROOT_DIRECTORY + "/chip_api_v3.php";
+		public static string APP_ROOT = "https://game-server.example/spapp_gp/"+APP_ROOT_DIRECTORY;
+        public static string AMS_CHIP_API = "https://game-server.example/spapp_gp/" + APP_ROOT_DIRECTORY + "/chip_api_v3.php";
 
 		public static void SetBind(string conf){
 			bind = new Dictionary<string, string> ();
