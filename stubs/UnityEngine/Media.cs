@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { ARGB32, RGB24, ATC_RGBA8 }
+	public enum TextureFormat { ARGB32, RGB24 }
 	public enum FilterMode { Point, Bilinear, Trilinear }
 	public enum SpriteMeshType { FullRect, Tight }
 

@@ -45,7 +45,7 @@ namespace VelriNex {
 
 		//バイト配列からスプライトに変換する
 		public static Sprite ImageToSprite(byte[] bytes,Vector2 pivot){
-			tex = new Texture2D(16,16,TextureFormat.ATC_RGBA8,false); //--中身はなくていい
+			tex = new Texture2D(16,16,TextureFormat.ARGB32,false); //--中身はなくていい
 
 			tex.LoadImage (bytes);
 			tex.filterMode = FilterMode.Trilinear;
