@@ -113,9 +113,9 @@ public class ToolTests
 		Play.Boot();
 		var go = new GameObject("Text_Gold");
 		go.transform.localPosition = new Vector3(10, 20, 0);
-		var text = go.AddComponent<Text>();
 		var receiver = new GameObject("BattleMainController").AddComponent<Receiver>();
 		var anim = go.AddComponent<UtilTextAnimation>();
+		var text = go.GetComponent<Text>(); // 付けると要る Text も付く
 		anim.command = new[] { "text,+100G", "color,1,1,0,1", "move,p,p,r0,r40,0.2", "send,OnShown,gold", "none,0.3", "fadeout,0.1", "destroy" };
 		anim.isAnimating = true;
 

@@ -190,6 +190,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public RequireComponent(Type type) { }
+		public readonly Type type;
+		public RequireComponent(Type type) { this.type = type; }
 	}
 }

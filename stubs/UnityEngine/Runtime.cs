@@ -139,6 +139,9 @@ namespace UnityEngine
 
 		internal static Component AddComponent(GameObject go, Type type)
 		{
+			// 必要なコンポーネントが無ければ先に付ける
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (go.GetComponent(r.type) == null) AddComponent(go, r.type);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = go;
 			foreach (var f in Fields(type))

@@ -3,7 +3,7 @@ using System;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-[RequireComponent (typeof (Image))]
+[RequireComponent (typeof (Text))]
 public class UtilTextAnimation : MonoBehaviour {
 
 	public bool isLoop = false;
