@@ -50,7 +50,7 @@ public static class Scenes
 		Add<ZipDownloader>(Obj("ZipDownloader"));
 		Add<SoundManager>(Obj("SoundManager"));
 		Add<UserDataManager>(Obj("UserDataManager"));
-		Add<SystemManager>(Obj("SystemManager"));
+		Add<CheatCheck>(Obj("SystemManager"));
 		var ads = Obj("AdNetworks");
 		Add<TapjoyLib>(ads);
 		Add<AD_IGAWorks>(ads);
@@ -85,7 +85,7 @@ public static class Scenes
 		templates.SetActive(false);
 		var canvas = Obj("Canvas");
 
-		// メイン画面（GameRoot より先に Start する）
+		// メイン画面（GR より先に Start する）
 		var main = Obj("MainView", canvas);
 		var bg = Img("Bt_Bg", main).gameObject;
 		Add<BoxCollider2D>(bg).size = new Vector2(640, 1136);
@@ -112,7 +112,7 @@ public static class Scenes
 		Add<MainView>(main);
 
 		Add<MainController>(canvas);
-		Add<GameRoot>(canvas).Effect_Gold = gold;
+		Add<GR>(canvas).Effect_Gold = gold;
 
 		// パーティ：メンバー1人分のひな形を8つ並べる
 		var party = View("PartyView", canvas);
@@ -189,7 +189,7 @@ public static class Scenes
 		sim.Projectile = Obj("Projectile", debug).transform;
 		sim.Target = Obj("Target", debug).transform;
 		sim.Target.localPosition = new Vector3(300, 0, 0);
-		var tool = Add<ToolOnHierarchy>(Obj("RowTool", debug));
+		var tool = Add<ToolOnHierachy>(Obj("RowTool", debug));
 		tool.targetObj = Img("Img_Row", debug).gameObject;
 		tool.objName = "Img_Row_{0}";
 		tool.loopCnt = 3;

@@ -197,7 +197,7 @@ public class RuleTests
 	{
 		Play.ToGame();
 		var main = GameObject.Find("Canvas").GetComponent<MainController>();
-		var root = GameObject.Find("Canvas").GetComponent<GameRoot>();
+		var root = GameObject.Find("Canvas").GetComponent<GR>();
 		root.enabled = false; // 止まる前から止まっていたもの
 		IndicatorManager.instance.Show(main.gameObject);
 		Assert.False(main.enabled);

@@ -117,7 +117,7 @@ public class ShopTests
 		// the indicator's list still held the purchase when the failure hid it
 		Assert.True(Play.Logged("list:InAppBillingManager"));
 		Assert.False(IndicatorManager.instance.indicator.activeSelf);
-		Assert.True(GameObject.Find("Canvas").GetComponent<GameRoot>().enabled);
+		Assert.True(GameObject.Find("Canvas").GetComponent<GR>().enabled);
 		Play.Run("wait 2");
 		Assert.Empty(DialogManager.instance.OpenDialogs);
 		Assert.Equal(0, User.chip);

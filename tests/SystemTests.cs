@@ -144,10 +144,10 @@ public class SystemTests
 		AdManager.instance.interstitial_type = "tap_inter";
 		amoad.StartCoroutine(amoad.ShowInterstitial()); // AMoAd の広告が出ている間
 		Assert.True(IndicatorManager.instance.indicator.activeSelf);
-		Assert.False(GameObject.Find("Canvas").GetComponent<GameRoot>().enabled);
+		Assert.False(GameObject.Find("Canvas").GetComponent<GR>().enabled);
 		Play.Run("send AD_AMoAdManager OnCloseInterstitial");
 		Assert.False(IndicatorManager.instance.indicator.activeSelf);
-		Assert.True(GameObject.Find("Canvas").GetComponent<GameRoot>().enabled);
+		Assert.True(GameObject.Find("Canvas").GetComponent<GR>().enabled);
 		Assert.Equal(1f, Time.timeScale);
 		Play.NoErrors();
 	}

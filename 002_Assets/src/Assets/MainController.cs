@@ -392,8 +392,8 @@ public class MainController : MonoBehaviour, IRecieverMessage
 				Int32.TryParse(name[1], out idx);
 				
 				int evo = App.JudgeCharaEvo(idx);
-				SystemManager.instance.bind["selectNum"] = idx + 1;
-				SystemManager.instance.bind["charaEvo"] = evo;
+				CheatCheck.instance.bind["selectNum"] = idx + 1;
+				CheatCheck.instance.bind["charaEvo"] = evo;
 				
 				View["PartyView"].SetActive(true);
 				View["CharaView"].SetActive(true);

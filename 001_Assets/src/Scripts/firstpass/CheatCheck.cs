@@ -33,7 +33,7 @@ public class DataBind
     }
 }
 
-public class SystemManager : MonoBehaviour
+public class CheatCheck : MonoBehaviour
 {
 
     //--QA ControlのOBJECT
@@ -42,7 +42,7 @@ public class SystemManager : MonoBehaviour
     public DataBind bind = new DataBind();
 
     //--Singleton
-    public static SystemManager instance = null;
+    public static CheatCheck instance = null;
 
     //--Awake
     void Awake()

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using System;
 
-public class GameRoot : MonoBehaviour
+public class GR : MonoBehaviour
 {
     private bool isGameRoot;
     private float timerClear = 0.0f;

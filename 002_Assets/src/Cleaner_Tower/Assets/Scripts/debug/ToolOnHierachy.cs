@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ToolOnHierarchy : MonoBehaviour {
+public class ToolOnHierachy : MonoBehaviour {
 	public GameObject targetObj;
 	public string objName;
 	public int loopCnt;

@@ -12,8 +12,8 @@ public class CharaPopupView : MonoBehaviour,IRecieverMessage {
 
 	public void OnRecieve(string callFuncName, GameObject sender, string param){
 		Debug.Log ("OnRecieve :" + callFuncName);
-		int selectNum = (int)SystemManager.instance.bind["selectNum"];
-		int charaEvo = (int)SystemManager.instance.bind["charaEvo"];
+		int selectNum = (int)CheatCheck.instance.bind["selectNum"];
+		int charaEvo = (int)CheatCheck.instance.bind["charaEvo"];
 
 		if (callFuncName == "OnTwitter") {
 			SNSManager.instance.PostToTwitter (Server.GetBind ("share_text_" + User.languageFile, 0), Server.GetBind ("share_url", 0),
@@ -42,8 +42,8 @@ public class CharaPopupView : MonoBehaviour,IRecieverMessage {
 			uiText_Param = gameObject.FindDeep ("Text_Param").gameObject.GetComponent<Text>();
 		}
 
-		int selectNum = (int)SystemManager.instance.bind["selectNum"];
-		int charaEvo = (int)SystemManager.instance.bind["charaEvo"];
+		int selectNum = (int)CheatCheck.instance.bind["selectNum"];
+		int charaEvo = (int)CheatCheck.instance.bind["charaEvo"];
 		Img_Chara.GetComponent<ImageSetterAfterLoading>().path = "chara_popup/" + selectNum + "_" + charaEvo;
 		Img_Chara.GetComponent<ImageSetterAfterLoading>().Load();
 
