@@ -1,4 +1,4 @@
-// Jobs 15 and 16: ads from the game's counts and the networks' public calls; leaving and coming back to the app.
+// Ads from the game's counts and the networks' public calls; leaving and coming back to the app.
 using System;
 using System.Linq;
 using UnityEngine;

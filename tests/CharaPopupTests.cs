@@ -1,4 +1,4 @@
-// Job 14: a party member's popup, opened from the party view.
+// A party member's popup, opened from the party view.
 using System;
 using UnityEngine;
 using UnityEngine.UI;

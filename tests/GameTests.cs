@@ -1,4 +1,4 @@
-// Jobs 1-8: boot, title, loading, and the game scene as a player plays it.
+// Boot, title, loading, and the game scene as a player plays it.
 using System;
 using System.IO;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The rules the jobs rest on: save data, config, App's sums and number formats, Calc, TimePauser, AdManager, chips.
+// The rules the game rests on: save data, config, App's sums and number formats, Calc, TimePauser, AdManager, chips.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Jobs 9-13: boost, buying chips, the free chips wall, sharing and the review, as a player uses the shop.
+// Boost, buying chips, the free chips wall, sharing and the review, as a player uses the shop.
 using System;
 using System.Globalization;
 using System.IO;

@@ -1,4 +1,4 @@
-// Jobs 17-22: save and restore, sound, server errors, native callbacks, sprites by type, user id and tracking.
+// Save and restore, sound, server errors, native callbacks, sprites by type, user id and tracking.
 using System;
 using System.Collections.Generic;
 using System.IO;

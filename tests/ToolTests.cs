@@ -1,4 +1,4 @@
-// Jobs 23-25: camera, debug tools, animations.
+// Camera, debug tools, animations.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
