@@ -13,7 +13,7 @@ public class BoostView : MonoBehaviour, IRecieverMessage {
 	void Start () {
 		uiBt_Boost = new Button[4];
 		for (int count1 = 1; count1 < 5; count1++) {
-			GameObject obj = this.transform.FindDeep("Bt_Free_" + count1).gameObject;
+			GameObject obj = this.transform.FindDeep("Bt_Free_" + count1);
 			uiBt_Boost [count1 - 1] = obj.GetComponent<Button> ();
 			Text text = obj.FindDeep ("Text_In").GetComponent<Text> ();
 			Text cost = obj.FindDeep ("Text_Out").GetComponent<Text> ();

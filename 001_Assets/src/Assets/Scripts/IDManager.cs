@@ -138,7 +138,7 @@ public class IDManager : MonoBehaviour
         AndroidJavaClass advertisingIdClientClass = new AndroidJavaClass("com.google.android.gms.ads.identifier.AdvertisingIdClient");
         AndroidJavaObject advertisingIdInfo = advertisingIdClientClass.CallStatic<AndroidJavaObject>("getAdvertisingIdInfo", playerActivityContext);
 
-        trackingID = advertisingIdInfo.Call<string>("getId").ToString();
+        trackingID = advertisingIdInfo.Call<string>("getId");
         limitAdvertising = advertisingIdInfo.Call<bool>("isLimitAdTrackingEnabled");
 #endif
 

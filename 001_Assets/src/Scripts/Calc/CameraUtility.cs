@@ -53,7 +53,7 @@ public class CameraUtility : MonoBehaviour {
 	Rect calc_aspect(float width, float height,out float res_scale) {
 
 		float baseRatio = gameScreenWidth/gameScreenHeight;
-		float deviceRatio = (float)Screen.width/(float)Screen.height;
+		float deviceRatio = (float)Screen.width/Screen.height;
 		float ratio = (deviceRatio / baseRatio);
 		Rect rect = new Rect (0,0,1,1);
 
@@ -62,14 +62,14 @@ public class CameraUtility : MonoBehaviour {
 			rect.width = 1;
 			rect.y = (1 - ratio) / 2;
 			rect.height = ratio;
-            res_scale = (float)Screen.width / width;
+            res_scale = Screen.width / width;
 		} else {
 			ratio = 1 / ratio;
 			rect.x = (1 - ratio) / 2;
 			rect.width = ratio;
 			rect.y = 0;
 			rect.height = 1;
-            res_scale = (float)Screen.height / height;
+            res_scale = Screen.height / height;
 		}
 		return rect;
 	}

@@ -27,7 +27,7 @@ public class InputManager2 : MonoBehaviour {
 			obj = null;
 
 			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-			RaycastHit2D[] hit = Physics2D.RaycastAll((Vector2)ray.origin, (Vector2)ray.direction, 10.0f);
+			RaycastHit2D[] hit = Physics2D.RaycastAll(ray.origin, ray.direction, 10.0f);
 
 			for(int i = 0 ; i < hit.Length ; ++i) {
 				if(hit[i]) {
@@ -60,7 +60,7 @@ public class InputManager2 : MonoBehaviour {
 		if(Input.GetMouseButtonUp(0)) {
 			if(obj) {
 				Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-				RaycastHit2D[] hit = Physics2D.RaycastAll((Vector2)ray.origin, (Vector2)ray.direction, 10.0f);
+				RaycastHit2D[] hit = Physics2D.RaycastAll(ray.origin, ray.direction, 10.0f);
 				for(int i = 0 ; i < hit.Length ; ++i) {
 					if(hit[i]) {
 						if(obj == hit[i].collider.gameObject) {

@@ -47,11 +47,11 @@ public class ManagerManager : MonoBehaviour {
 		}
 
 
-		managerInScene = Instantiate(Resources.Load("Prefab/ManagerManager/SubCamera") as GameObject) as GameObject;
+		managerInScene = Instantiate(Resources.Load("Prefab/ManagerManager/SubCamera") as GameObject);
 		managerInScene.transform.SetParent(transform);
 		managerInScene.name = "SubCamera";
 
-		managerInScene = Instantiate(Resources.Load("Prefab/ManagerManager/CoverManager") as GameObject) as GameObject;
+		managerInScene = Instantiate(Resources.Load("Prefab/ManagerManager/CoverManager") as GameObject);
 		managerInScene.transform.SetParent(transform);
 		managerInScene.name = "CoverManager";
 
@@ -100,7 +100,7 @@ public class ManagerManager : MonoBehaviour {
 		}
 
 		if(AD_AMoAdManager.ins == null) {
-			GameObject indicator = Instantiate(Resources.Load("Prefab/ManagerManager/AMoAdIndicator") as GameObject) as GameObject;
+			GameObject indicator = Instantiate(Resources.Load("Prefab/ManagerManager/AMoAdIndicator") as GameObject);
 			managerInScene = new GameObject();
 			managerInScene.transform.SetParent(transform);
 

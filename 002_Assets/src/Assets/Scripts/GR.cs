@@ -46,11 +46,11 @@ public class GR : MonoBehaviour
             }
         }
 
-        ExecuteEvents.Execute<IRecieverMessage>(transform.FindDeep("MainView").gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnUpdateEnemy", this.gameObject, string.Empty));
+        ExecuteEvents.Execute<IRecieverMessage>(transform.FindDeep("MainView"), null, (recieveTarget, y) => recieveTarget.OnRecieve("OnUpdateEnemy", this.gameObject, string.Empty));
         isGameRoot = true;
         if(!PlayerPrefs.HasKey("tutorial_progress") || PlayerPrefs.GetInt("tutorial_progress")<1){
             PlayerPrefs.SetInt("tutorial_progress",1);
-            ExecuteEvents.Execute<IRecieverMessage>(transform.gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnTutorialView", this.gameObject, "1"));
+            ExecuteEvents.Execute<IRecieverMessage>(gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnTutorialView", this.gameObject, "1"));
         }
     }
 
@@ -135,7 +135,7 @@ public class GR : MonoBehaviour
         UserDataManager.instance.AppToUser();
 
         VelriNex.User.Save ();
-        ExecuteEvents.Execute<IRecieverMessage>(transform.FindDeep("MainView").gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnUpdateEnemy", this.gameObject, string.Empty));
+        ExecuteEvents.Execute<IRecieverMessage>(transform.FindDeep("MainView"), null, (recieveTarget, y) => recieveTarget.OnRecieve("OnUpdateEnemy", this.gameObject, string.Empty));
     }
     
  
@@ -180,7 +180,7 @@ public class GR : MonoBehaviour
             //「チュートリアルで敵を倒す」0～２ → ３
             if(!PlayerPrefs.HasKey("tutorial_progress") || PlayerPrefs.GetInt("tutorial_progress")<3){
                 PlayerPrefs.SetInt("tutorial_progress",3);
-                ExecuteEvents.Execute<IRecieverMessage>(transform.gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnTutorialView", this.gameObject, "2"));
+                ExecuteEvents.Execute<IRecieverMessage>(gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnTutorialView", this.gameObject, "2"));
             }
 
             if(VelriNex.Server.GetBind("admode_inter") == "1"){
@@ -258,7 +258,7 @@ public class GR : MonoBehaviour
             
             UserDataManager.instance.AppToUser();
             VelriNex.User.Save ();
-            ExecuteEvents.Execute<IRecieverMessage>(transform.FindDeep("MainView").gameObject, null, (recieveTarget, y) => recieveTarget.OnRecieve("OnUpdateEnemy", this.gameObject, string.Empty));
+            ExecuteEvents.Execute<IRecieverMessage>(transform.FindDeep("MainView"), null, (recieveTarget, y) => recieveTarget.OnRecieve("OnUpdateEnemy", this.gameObject, string.Empty));
         }
     }
     private void UpdateBoost()
@@ -291,7 +291,7 @@ public class GR : MonoBehaviour
     {
         if(VelriNex.App.enemyEvo >= 1)
         {
-            VelriNex.App.isGameOverAnim = VelriNex.App.AddHurt(-(double)Time.deltaTime);
+            VelriNex.App.isGameOverAnim = VelriNex.App.AddHurt(-Time.deltaTime);
         }
     }
     

@@ -31,7 +31,7 @@ public class UtilPrefabPool : MonoBehaviour {
 	}
 
 	private GameObject Create () {
-		GameObject go = (GameObject)Instantiate (prefab);
+		GameObject go = Instantiate (prefab);
 		go.name = nameFormat.Replace ("{0}", pool.Count.ToString ());
 		go.transform.SetParent (transform);
 		pool.Add (go);

@@ -214,7 +214,7 @@ public class UtilTextAnimation : MonoBehaviour {
 			( 
 		        target: GameObject.Find("BattleMainController"), 
 		        eventData: null,
-		        functor: (recieveTarget, y) => recieveTarget.OnRecieve( parse[1], this.transform.gameObject , parse[2] )
+		        functor: (recieveTarget, y) => recieveTarget.OnRecieve( parse[1], this.gameObject , parse[2] )
 			);
 		}
 		else if("none" == parse[0])

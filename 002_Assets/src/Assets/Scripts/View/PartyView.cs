@@ -94,7 +94,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 			double.TryParse (App.chara [i] [3], out cost_b);
 			
 			// 次のLvでの値段を算出
-			cost = Calc.CostChara (cost, (long)App.charaNum [i], i);
+			cost = Calc.CostChara (cost, App.charaNum [i], i);
 			
 			// 買う為のお金がなければ、UIButtonを無効にする。
 			if (App.prod < cost) {
@@ -156,7 +156,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 			double.TryParse (App.chara [n] [2], out cost_d);
 			
 			// DPSを各キャラの配列に入っているレベルと自動パーティの攻撃倍率を考えて計算
-			App.charaSpeed [n] = Calc.GetCharaDamage ((long)n, (long)charaNum [n], cost_d);
+			App.charaSpeed [n] = Calc.GetCharaDamage (n, charaNum [n], cost_d);
 			App.isUpdatedCharaSpeed = false;
 		}
 		
@@ -243,7 +243,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 					// Charaダメージ
 					double tmp;
 					double.TryParse (App.chara [partyNo] [2], out tmp);
-					App.charaSpeed [partyNo] = Calc.GetCharaDamage ((long)partyNo, (long)App.charaNum [partyNo], tmp);
+					App.charaSpeed [partyNo] = Calc.GetCharaDamage (partyNo, App.charaNum [partyNo], tmp);
 					App.isUpdatedCharaSpeed = false;
 
 					// パーティーを買ったチェックポイント通知

@@ -9,7 +9,7 @@ public class ToolOnHierachy : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		for(int count1=0; count1<loopCnt; count1++ ){
-			GameObject obj = (GameObject)Object.Instantiate (targetObj);
+			GameObject obj = Object.Instantiate (targetObj);
 			obj.name = objName.Replace ("{0}",""+(count1+1));
 			obj.transform.SetParent (targetObj.transform.parent);
 			obj.transform.localPosition = targetObj.transform.localPosition + new Vector3 (dx*count1,dy*count1, 0);

@@ -27,19 +27,19 @@ public class CharaPopupView : MonoBehaviour,IRecieverMessage {
 
 	void OnEnable(){
 		if (Img_Chara == null) {
-			Img_Chara = gameObject.FindDeep ("Img_Chara").gameObject;
+			Img_Chara = gameObject.FindDeep ("Img_Chara");
 		}
 		if (uiImg_Chara == null) {
-			uiImg_Chara = gameObject.FindDeep ("Img_Chara").gameObject.GetComponent<Image>();
+			uiImg_Chara = gameObject.FindDeep ("Img_Chara").GetComponent<Image>();
 		}
 		if (uiText_Title == null) {
-			uiText_Title = gameObject.FindDeep ("Text_Title").gameObject.GetComponent<Text>();
+			uiText_Title = gameObject.FindDeep ("Text_Title").GetComponent<Text>();
 		}
 		if (uiText_Detail == null) {
-			uiText_Detail = gameObject.FindDeep ("Text_Detail").gameObject.GetComponent<Text>();
+			uiText_Detail = gameObject.FindDeep ("Text_Detail").GetComponent<Text>();
 		}
 		if (uiText_Param == null) {
-			uiText_Param = gameObject.FindDeep ("Text_Param").gameObject.GetComponent<Text>();
+			uiText_Param = gameObject.FindDeep ("Text_Param").GetComponent<Text>();
 		}
 
 		int selectNum = (int)CheatCheck.instance.bind["selectNum"];
@@ -47,15 +47,15 @@ public class CharaPopupView : MonoBehaviour,IRecieverMessage {
 		Img_Chara.GetComponent<ImageSetterAfterLoading>().path = "chara_popup/" + selectNum + "_" + charaEvo;
 		Img_Chara.GetComponent<ImageSetterAfterLoading>().Load();
 
-		string[] charaEvoArr = ((string)App.chara [selectNum - 1] [(int)CHARA_CSV.TITLE]).Split ('|');
-		int lv = (int)App.charaNum [selectNum-1];
+		string[] charaEvoArr = App.chara [selectNum - 1] [(int)CHARA_CSV.TITLE].Split ('|');
+		int lv = App.charaNum [selectNum-1];
 		uiText_Title.text = charaEvoArr [charaEvo - 1]+" lv."+lv;
 
 		uiText_Detail.text = App.Rep(App.chara [selectNum - 1][(int)CHARA_CSV.DETAIL]);
 		if (selectNum == 1) {
-			uiText_Param.text = App.FormatDoubleUnit((double)App.touchPower,false) +App.GetLang("touchpower");
+			uiText_Param.text = App.FormatDoubleUnit(App.touchPower,false) +App.GetLang("touchpower");
 		} else {
-			uiText_Param.text = App.FormatDoubleUnit((double)App.charaSpeed [selectNum-1],false)+App.GetLang("dps");
+			uiText_Param.text = App.FormatDoubleUnit(App.charaSpeed [selectNum-1],false)+App.GetLang("dps");
 		}
 	}
 

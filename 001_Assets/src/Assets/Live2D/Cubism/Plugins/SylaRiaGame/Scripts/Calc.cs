@@ -7,7 +7,7 @@ namespace VelriNex {
 		public static float[] costInitMainChara;
 
 		public static double Pow(float a, float b){
-			return Math.Pow ((double)a, (double)b);
+			return Math.Pow (a, b);
 		}
 
 		public static double GetTapDamage(long level){

@@ -34,7 +34,7 @@ namespace VelriNex {
 				Debug.Log ("Not Found Prefab :" + path);
 				return prefab;
 			}
-			GameObject go = (GameObject)GameObject.Instantiate (prefab);
+			GameObject go = GameObject.Instantiate (prefab);
 			go.name = name;
 			if (parent != null) {
 				go.transform.SetParent (parent);
