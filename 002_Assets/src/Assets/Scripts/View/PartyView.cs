@@ -90,8 +90,8 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 			// chara[i]の武器の値段取得
 			double cost = 0;
 			double cost_b = 0;
-			double.TryParse (App.chara [i] [2], out cost);
-			double.TryParse (App.chara [i] [3], out cost_b);
+			double.TryParse (App.chara [i] [(int)CHARA_CSV.COST], out cost);
+			double.TryParse (App.chara [i] [(int)CHARA_CSV.COST_GROWTH], out cost_b);
 			
 			// 次のLvでの値段を算出
 			cost = Calc.CostChara (cost, App.charaNum [i], i);
@@ -153,7 +153,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 			
 			// chara配列2番目の数値を取得
 			double cost_d = 0;
-			double.TryParse (App.chara [n] [2], out cost_d);
+			double.TryParse (App.chara [n] [(int)CHARA_CSV.COST], out cost_d);
 			
 			// DPSを各キャラの配列に入っているレベルと自動パーティの攻撃倍率を考えて計算
 			App.charaSpeed [n] = Calc.GetCharaDamage (n, charaNum [n], cost_d);
@@ -167,7 +167,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 		uiBt_Chara ["AutoProd_" + n].color = new Color (1f, 1f, 1f, 1f);
 
 		// 現在レベル
-		string[] str_title = App.chara [n] [7].Split ("|" [0]);
+		string[] str_title = App.chara [n] [(int)CHARA_CSV.TITLE].Split ("|" [0]);
 		long lv = App.charaNum [n];
 		uiText_Title ["AutoProd_" + n].text = str_title [evo - 1] + " lv." + lv;
 
@@ -216,7 +216,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 
 			// statesTableの上限レベルをmaxCharaに格納
 			int maxChara = 0;
-			int.TryParse (item[6], out maxChara);
+			int.TryParse (item[(int)CHARA_CSV.MAX_LEVEL], out maxChara);
 
 			if (maxChara == -1) {
 				maxChara = int.MaxValue;
@@ -233,8 +233,8 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 				// costを使い、価格計算。
 				double cost = 0;
 				double cost_b = 0;
-				double.TryParse (item [2], out cost);
-				double.TryParse (item [3], out cost_b);
+				double.TryParse (item [(int)CHARA_CSV.COST], out cost);
+				double.TryParse (item [(int)CHARA_CSV.COST_GROWTH], out cost_b);
 				cost = Calc.CostChara (cost, cnt, partyNo);
 
 				if (CostCheck (item, cost, 11)) {
@@ -242,7 +242,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 					App.charaNum [partyNo]++;
 					// Charaダメージ
 					double tmp;
-					double.TryParse (App.chara [partyNo] [2], out tmp);
+					double.TryParse (App.chara [partyNo] [(int)CHARA_CSV.COST], out tmp);
 					App.charaSpeed [partyNo] = Calc.GetCharaDamage (partyNo, App.charaNum [partyNo], tmp);
 					App.isUpdatedCharaSpeed = false;
 
