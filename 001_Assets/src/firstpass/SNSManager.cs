@@ -53,7 +53,7 @@ public class SNSManager : MonoBehaviour
             yield break;
         }
 
-        Debug.Log("a:" + a + "/b:" + b + "");
+        Debug.Log("a:" + a + "/b:" + b);
 
         if (a >= b)
         {

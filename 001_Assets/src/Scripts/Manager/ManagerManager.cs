@@ -31,7 +31,7 @@ public class ManagerManager : MonoBehaviour {
 		if(AD_Chartboost.instance == null) {
 			managerInScene = new GameObject();
 			managerInScene.transform.SetParent(transform);
-			AD_Chartboost cb = managerInScene.AddComponent<AD_Chartboost>();
+			managerInScene.AddComponent<AD_Chartboost>();
 		}
 		if(AD_NoahManager.instance == null) {
 			managerInScene = new GameObject();
@@ -130,7 +130,7 @@ public class ManagerManager : MonoBehaviour {
 			managerInScene.transform.SetParent(transform);
 
 			managerInScene.AddComponent<OpenIABEventManager>();
-			InAppBillingManager iab = managerInScene.AddComponent<InAppBillingManager>();
+			managerInScene.AddComponent<InAppBillingManager>();
 		}
 
 		yield return new WaitForSeconds(WAIT_TIME);

@@ -393,7 +393,6 @@ public class ServerManager: MonoBehaviour
     /// <param name="prm_text_to_encrypt">暗号化したい文字列（＝平文）</param>
     public static string EncryptRJ256(string prm_key, string prm_iv, string prm_text_to_encrypt)
     {
-        string SrcData = prm_text_to_encrypt;
         RijndaelManaged objRijndael = new RijndaelManaged();
         //パディングはゼロ埋め
         objRijndael.Padding = PaddingMode.Zeros;
@@ -404,22 +403,14 @@ public class ServerManager: MonoBehaviour
         //ブロックサイズも256bit
         objRijndael.BlockSize = 256;
         //「prm_key」を「バイト配列」にして
-        byte[] key;
+        byte[] key = System.Text.Encoding.UTF8.GetBytes(prm_key);
         //「prm_iv」を「バイト配列」にして
-        byte[] iv;
-        byte[] keyBuffer = new byte[0];
-        byte[] ivBuffer = new byte[0];
-        keyBuffer = System.Text.Encoding.UTF8.GetBytes(prm_key);
-        ivBuffer = System.Text.Encoding.UTF8.GetBytes(prm_iv);
-        //「SrcData」を「バイト配列」にして・・・
-        byte[] Src;
-        key = keyBuffer;
-        iv = ivBuffer;
+        byte[] iv = System.Text.Encoding.UTF8.GetBytes(prm_iv);
         ICryptoTransform encryptor = objRijndael.CreateEncryptor(key, iv);
         MemoryStream memoryStream = new MemoryStream();
         CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
-        //ここで暗号化
-        Src = System.Text.Encoding.UTF8.GetBytes(SrcData);
+        //「prm_text_to_encrypt」を「バイト配列」にして、ここで暗号化
+        byte[] Src = System.Text.Encoding.UTF8.GetBytes(prm_text_to_encrypt);
         cryptoStream.Write(Src, 0, Src.Length);
         cryptoStream.FlushFinalBlock();
         byte[] dest = memoryStream.ToArray();

@@ -28,7 +28,6 @@ public class DamageDispNum: MonoBehaviour
 	
         // UI初期化
         uitext = this.GetComponent<UnityEngine.UI.Text>();
-        Color col = uitext.color;
     }
 
     void Update()

@@ -184,18 +184,17 @@ public class UtilAnimation : MonoBehaviour {
 		// 戦闘の妨げにならないように再起にならないようにしておく
 		if("change" == parse[0])
 		{
-			UtilAnimation[] pens = this.GetComponents<UtilAnimation>();
-			foreach(UtilAnimation pen in pens)
+			foreach(UtilAnimation anim in this.GetComponents<UtilAnimation>())
 			{
-				if(pen.animName == parse[1])
+				if(anim.animName == parse[1])
 				{
 					// アニメーション開始
-					pen.isAnimating = true;
+					anim.isAnimating = true;
 				}
 				else
 				{
 					// アニメーションストップ
-					pen.isAnimating = false;
+					anim.isAnimating = false;
 				}
 			}
 		}

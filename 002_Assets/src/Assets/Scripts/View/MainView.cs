@@ -154,9 +154,7 @@ public class MainView : MonoBehaviour, IRecieverMessage
 		} else if (App.enemyHP < 1) {
 			uiImg_Gage.fillAmount = 0;
 		} else {
-			float buff = (float)(App.enemyHP / App.EnemyMAXHP);
-			buff = Mathf.Clamp01 (buff);
-			uiImg_Gage.fillAmount = buff;
+			uiImg_Gage.fillAmount = Mathf.Clamp01 ((float)(App.enemyHP / App.EnemyMAXHP));
 		}
 
 		// HPMAXを表示

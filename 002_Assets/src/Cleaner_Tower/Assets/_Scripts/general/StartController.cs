@@ -66,9 +66,7 @@ public class StartController : MonoBehaviour
         yield return StartCoroutine(ZipDownloader.instance.DownloadZIP(new string[] { "bgm", "chara_popup", "se", "stage" },
            () => { isLoaded = true; }));
 
-        string filename = "in_game_const.txt";
-        filename = "in_game_const.txt";
-        using (WWW www = new WWW(Server.APP_ROOT + "/" + filename))
+        using (WWW www = new WWW(Server.APP_ROOT + "/in_game_const.txt"))
         {
             yield return www;
             if (www.error != null)

@@ -21,7 +21,7 @@ public class TitleController : MonoBehaviour, IRecieverMessage {
 
     public void OnRecieve(string callFuncName, GameObject sender, string param)
     {
-        Debug.Log(string.Format("callFuncName:" + callFuncName + ", sender:" + sender + ", param:" + param + "", new object[0]));
+        Debug.Log("callFuncName:" + callFuncName + ", sender:" + sender + ", param:" + param);
         if (status == TITLE_STATUS.TITLE)
         {
             if (sender.name == "Bt_Bg")

@@ -320,10 +320,8 @@ namespace VelriNex {
 			string[] fileds = stagedata [App.stage - 1];
 
 			//--背景初期化
-			int tmp = 0;
 			if (fileds[3] != "-") {
-				int.TryParse (fileds [3], out tmp);
-				backgroundID = tmp;
+				int.TryParse (fileds [3], out backgroundID);
 			}
 			if( fileds[4] != "-" ){
 				SoundManager.instance.Play(fileds[4],true,false);
