@@ -46,7 +46,7 @@ public class StartController : MonoBehaviour
             Directory.CreateDirectory(Application.persistentDataPath + "/" + User.languageDir);
         }
 
-        string langCsvText = string.Empty;
+        string csvText = string.Empty;
         using (WWW www = new WWW(Server.APP_ROOT + "/" + User.languageDir + "/" + User.languageDir + ".txt"))
         {
             yield return www;
@@ -57,8 +57,8 @@ public class StartController : MonoBehaviour
             else
             {
                 File.WriteAllText(Application.persistentDataPath + "/" + User.languageDir + "/" + User.languageDir + ".txt", www.text);
-                langCsvText = www.text;
-                LoadLanguageCSV(langCsvText);
+                csvText = www.text;
+                LoadLanguageCSV(csvText);
             }
         }
         progress++;
@@ -75,9 +75,9 @@ public class StartController : MonoBehaviour
             }
             else
             {
-                langCsvText = www.text;
+                csvText = www.text;
             }
-            LoadInGameConstCSV(langCsvText);
+            LoadInGameConstCSV(csvText);
         }
         progress++;
 
@@ -90,9 +90,9 @@ public class StartController : MonoBehaviour
             }
             else
             {
-                langCsvText = www.text;
+                csvText = www.text;
             }
-            LoadItemCSV(langCsvText);
+            LoadItemCSV(csvText);
         }
         progress++;
 
@@ -105,9 +105,9 @@ public class StartController : MonoBehaviour
             }
             else
             {
-                langCsvText = www.text;
+                csvText = www.text;
             }
-			LoadProdCSV(langCsvText);
+			LoadProdCSV(csvText);
 		}
 		progress++;
 
@@ -120,9 +120,9 @@ public class StartController : MonoBehaviour
             }
             else
             {
-                langCsvText = www.text;
+                csvText = www.text;
             }
-            LoadFloorCSV(langCsvText);
+            LoadFloorCSV(csvText);
         }
         progress++;
     }
@@ -130,81 +130,79 @@ public class StartController : MonoBehaviour
     private void LoadInGameConstCSV(string csv)
     {
         App.num = new Dictionary<string, float>();
-        string[] s2 = csv.Replace("\r", String.Empty).Split('\n');
-        if (s2.Length < 2)
+        string[] lines = csv.Replace("\r", String.Empty).Split('\n');
+        if (lines.Length < 2)
             return;
-        for (int count1 = 0; count1 < s2.Length; count1++)
+        for (int i = 0; i < lines.Length; i++)
         {
-            string s1 = s2[count1];
-            string[] s0 = s1.Split(',');
+            string[] cols = lines[i].Split(',');
 
-            if (s0.Length < 2)
+            if (cols.Length < 2)
             {
                 continue;
             }
 
-            if (App.num.ContainsKey(s0[0]))
+            if (App.num.ContainsKey(cols[0]))
             {
                 continue;
             }
 
             float fVal = 0;
-            float.TryParse(s0[1], out fVal);
-            App.num.Add(s0[0], fVal);
+            float.TryParse(cols[1], out fVal);
+            App.num.Add(cols[0], fVal);
         }
     }
 
     private void LoadLanguageCSV(string csv)
     {
-        string[] s2 = csv.Replace("\r", String.Empty).Split('\n');
-        for (int count1 = 0; count1 < s2.Length; count1++)
+        string[] lines = csv.Replace("\r", String.Empty).Split('\n');
+        for (int i = 0; i < lines.Length; i++)
         {
-            string s1 = s2[count1];
-            string[] s0 = s1.Replace("\\", Environment.NewLine).Split(',');
-            string key = s0[0];
+            string[] cols = lines[i].Replace("\\", Environment.NewLine).Split(',');
+            string key = cols[0];
             if (key == string.Empty)
                 continue;
 			
-            App.UpdateLang(key, s0[1]);
+            App.UpdateLang(key, cols[1]);
         }
     }
 
     // GameDataのCSV文字列をAppのアイテムデータ部に格納
     private void LoadItemCSV(string csv)
     {
-        string[] s2 = csv.Replace("\r", String.Empty).Split('\n');
-        if (s2.Length < 2)
+        string[] lines = csv.Replace("\r", String.Empty).Split('\n');
+        if (lines.Length < 2)
             return;
-        App.item = new string[s2.Length - 2][];
-        for (int count1 = 1; count1 < s2.Length - 1; count1++)
+        App.item = new string[lines.Length - 2][];
+        for (int i = 1; i < lines.Length - 1; i++)
         {
-            App.item[count1 - 1] = s2[count1].Replace("\\", Environment.NewLine).Split(',');
+            App.item[i - 1] = lines[i].Replace("\\", Environment.NewLine).Split(',');
         }
     }
 
     //GameDataのCSV文字列をAppのキャラデータ部に格納
 	private void LoadProdCSV(string csv)
     {
-        string[] s2 = csv.Replace("\r", String.Empty).Split('\n');
-        if (s2.Length < 2)
+        string[] lines = csv.Replace("\r", String.Empty).Split('\n');
+        if (lines.Length < 2)
             return;
-        App.chara = new string[s2.Length - 2][];
-        for (int count1 = 1; count1 < s2.Length - 1; count1++)
+        App.chara = new string[lines.Length - 2][];
+        for (int i = 1; i < lines.Length - 1; i++)
         {
-            App.chara[count1 - 1] = s2[count1].Replace("\\", Environment.NewLine).Split(',');
+            App.chara[i - 1] = lines[i].Replace("\\", Environment.NewLine).Split(',');
         }
     }
 
     //GameDataのCSV文字列をAppの階層データ部に格納
     private void LoadFloorCSV(string csv)
     {
-        string[] s2 = csv.Replace("\r", String.Empty).Split('\n');
-        if (s2.Length < 2)
+        string[] lines = csv.Replace("\r", String.Empty).Split('\n');
+        if (lines.Length < 2)
             return;
-        App.stagedata = new string[s2.Length - 2][];
+        App.stagedata = new string[lines.Length - 2][];
 
-		for (int count1 = 1; count1 < s2.Length - 1; count1++) {
-			App.stagedata [count1 - 1] = s2 [count1].Split(',') ;
+		for (int i = 1; i < lines.Length - 1; i++) {
+			App.stagedata [i - 1] = lines [i].Split(',') ;
         }
     }
 
@@ -214,32 +212,32 @@ public class StartController : MonoBehaviour
 
         App.charaNum = new int[App.chara.Length];
         App.charaSpeed = new double[App.chara.Length];
-        for (int n1 = 0; n1 < App.charaSpeed.Length; n1++)
+        for (int n = 0; n < App.charaSpeed.Length; n++)
         {
-            App.charaSpeed[n1] = 0;
+            App.charaSpeed[n] = 0;
         }
-        for (int n1 = 0; n1 < App.chara.Length; n1++)
+        for (int n = 0; n < App.chara.Length; n++)
         {
-            int i = 0;
-            if (App.chara[n1].Length < Enum.GetNames(typeof(CHARA_CSV)).Length)
+            int level = 0;
+            if (App.chara[n].Length < Enum.GetNames(typeof(CHARA_CSV)).Length)
                 continue;
-            int.TryParse(App.chara[n1][(int)CHARA_CSV.DEFAULT_LEVEL], out i);
-            if (i < 0)
+            int.TryParse(App.chara[n][(int)CHARA_CSV.DEFAULT_LEVEL], out level);
+            if (level < 0)
             {
-                i = 0;
+                level = 0;
             }
-            App.charaNum[n1] = i;
+            App.charaNum[n] = level;
         }
         App.touchPower = Calc.GetTapDamage(App.charaNum[0]);
 
         App.itemNum = new int[App.item.Length];
-        for (int n1 = 0; n1 < App.item.Length; n1++)
+        for (int n = 0; n < App.item.Length; n++)
         {
-            int i = 0;
-            if (App.item[n1].Length < Enum.GetNames(typeof(ITEM_CSV)).Length)
+            int level = 0;
+            if (App.item[n].Length < Enum.GetNames(typeof(ITEM_CSV)).Length)
                 continue;
-            int.TryParse(App.item[n1][(int)ITEM_CSV.DEFAULT_LEVEL], out i);
-            App.itemNum[n1] = i;
+            int.TryParse(App.item[n][(int)ITEM_CSV.DEFAULT_LEVEL], out level);
+            App.itemNum[n] = level;
         }
 
 
