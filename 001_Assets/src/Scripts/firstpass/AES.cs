@@ -3,6 +3,6 @@ public static class AES
 {
     public static string EncryptRJ256(string text)
     {
-        return ServerManager.EncryptRJ256(ServerManager.sKy, ServerManager.sIV, text);
+        return ServerManager.EncryptRJ256(ServerManager.sKey, ServerManager.sIV, text);
     }
 }

@@ -36,7 +36,7 @@ public class ServerManager: MonoBehaviour
     public int status = 0;
 
     //--保険に使う秘密鍵
-    public static string sKy = "YOUR_32_CHARACTER_KEY_GOES_HERE!";
+    public static string sKey = "YOUR_32_CHARACTER_KEY_GOES_HERE!";
     public static string sIV = "YOUR_32_CHARACTER_IV_GOES_HERE!!";
 
     void Awake()
@@ -56,7 +56,7 @@ public class ServerManager: MonoBehaviour
         //--App初期化
         VelriNex.App.Init();
         uid = SystemInfo.deviceUniqueIdentifier;
-        pass = EncryptRJ256(sKy, sIV, uid);
+        pass = EncryptRJ256(sKey, sIV, uid);
         device = SystemInfo.operatingSystem;
         Directory.CreateDirectory(Application.persistentDataPath + "/Img");
         Directory.CreateDirectory(Application.persistentDataPath + "/zip");

@@ -224,8 +224,8 @@ public class AD_AMoAdManager : MonoBehaviour
             screenW = Screen.width;
             screenH = Screen.height;
 
-            ResetWebViewBannerMergin();
-            ResetWebViewInterMergin();
+            ResetWebViewBannerMargin();
+            ResetWebViewInterMargin();
         }
 	}
 
@@ -243,14 +243,14 @@ public class AD_AMoAdManager : MonoBehaviour
 		return s;
 	}
 
-    private void ResetWebViewBannerMergin()
+    private void ResetWebViewBannerMargin()
     {
         if (webview_banner != null)
         {
             webview_banner.SetMargins(0, 90 * Screen.height / 100, 0, 0);
         }
     }
-    private void ResetWebViewInterMergin()
+    private void ResetWebViewInterMargin()
     {
         if (webview_interstitial != null)
         {
@@ -296,7 +296,7 @@ public class AD_AMoAdManager : MonoBehaviour
         {
             Debug.Log(string.Format("CallFromJS[{0}]", msg));
         }, false);
-        ResetWebViewBannerMergin();
+        ResetWebViewBannerMargin();
         webview_banner.SetVisibility(false);
         if (bannerSID != string.Empty)
         {
@@ -327,7 +327,7 @@ public class AD_AMoAdManager : MonoBehaviour
         {
             Debug.Log(string.Format("CallFromJS[{0}]", msg));
         }, false);
-        ResetWebViewInterMergin();
+        ResetWebViewInterMargin();
         webview_interstitial.SetVisibility(false);
         foreach (var pair in interstitialSID)
         {

@@ -39,7 +39,7 @@ public class AD_AdMob : MonoBehaviour {
         if (Server.GetBind("admode_inter") == "0") yield break;
 
         while (!isInited) yield return null;
-        RequestInterStitial(AdManager.instance.interstitial_type);
+        RequestInterstitial(AdManager.instance.interstitial_type);
         isInterstitialShow = true;
     }
 
@@ -170,7 +170,7 @@ public class AD_AdMob : MonoBehaviour {
         bannerView.Hide();
     }
 
-    public void RequestInterStitial(string key)
+    public void RequestInterstitial(string key)
     {
         if (!interstitialID.ContainsKey(key)) return;
         InterstitialAd a = new InterstitialAd(interstitialID[key]);

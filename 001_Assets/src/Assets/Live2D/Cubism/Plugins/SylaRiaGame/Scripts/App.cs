@@ -317,28 +317,28 @@ namespace VelriNex {
 			isStageStartAnim = true;
 
 			//背景メーカー仕様
-			string[] fileds = stagedata [App.stage - 1];
+			string[] fields = stagedata [App.stage - 1];
 
 			//--背景初期化
-			if (fileds[3] != "-") {
-				int.TryParse (fileds [3], out backgroundID);
+			if (fields[3] != "-") {
+				int.TryParse (fields [3], out backgroundID);
 			}
-			if( fileds[4] != "-" ){
-				SoundManager.instance.Play(fileds[4],true,false);
+			if( fields[4] != "-" ){
+				SoundManager.instance.Play(fields[4],true,false);
 			}
 
-			if( fileds[6] != "-" ){
+			if( fields[6] != "-" ){
 				if (loopcnt + 1 >= stageMax) {
 					//通常の敵
 					enemyID = 0;
-					int.TryParse (fileds [6], out enemyID);
+					int.TryParse (fields [6], out enemyID);
 					EnemyMAXHP = Calc.GetEnemyHP (floor);
 					enemyGold = Calc.GetEnemyGold (floor);
 					enemyHP = EnemyMAXHP;
 					enemyEvo = 0;
 					enemySize = 1;
-					int.TryParse (fileds [7], out enemyEvo);
-					float.TryParse (fileds [8], out enemySize);
+					int.TryParse (fields [7], out enemyEvo);
+					float.TryParse (fields [8], out enemySize);
 				} else {
 					//お札モンスター
 					float[] sizeList = new float[]{ 0.5f, 0.66f, 1 };
@@ -356,11 +356,11 @@ namespace VelriNex {
 				FriendMAXHP = 30;
 			}
 			//ボス演出
-			if (fileds [9] != string.Empty) {
-				float.TryParse(fileds [9],out enemyX);
+			if (fields [9] != string.Empty) {
+				float.TryParse(fields [9],out enemyX);
 			}
-			if (fileds [10] != string.Empty) {
-				float.TryParse (fileds [10], out enemyY);
+			if (fields [10] != string.Empty) {
+				float.TryParse (fields [10], out enemyY);
 			}
 			friendHP = FriendMAXHP;
 
