@@ -11,7 +11,7 @@ public class UtilTextAnimation : MonoBehaviour {
 	public bool isAnimating = false;
 	public string[] command = null;
 
-	private UnityEngine.UI.Text uiimage = null;
+	private UnityEngine.UI.Text uitext = null;
 
 	private float changeIntervalTime = 0.0f;
 	private float animTimer = 0.0f; //アニメーション用タイマー
@@ -34,7 +34,7 @@ public class UtilTextAnimation : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		// UIを取得しておく
-		this.uiimage = this.GetComponent<UnityEngine.UI.Text>();
+		this.uitext = this.GetComponent<UnityEngine.UI.Text>();
 	}
 	
 	// Update is called once per frame
@@ -67,7 +67,7 @@ public class UtilTextAnimation : MonoBehaviour {
 			if(this.animTimer >= this.changeIntervalTime)
 			{
 				this.animTimer = 0.0f;
-				this.ParseImgCommand();				
+				this.ParseTextCommand();				
 			}
 		}
 
@@ -89,21 +89,21 @@ public class UtilTextAnimation : MonoBehaviour {
 	}
 		
 
-	void ParseImgCommand()
+	void ParseTextCommand()
 	{
 
 		// post fade-out
 		if(fadeoutTimer > 0.0f)
 		{
 			fadeoutTimer -= Time.deltaTime;
-			uiimage.color = new Color(1.0f,1.0f,1.0f, fadeoutTimer/fadeoutTime);
+			uitext.color = new Color(1.0f,1.0f,1.0f, fadeoutTimer/fadeoutTime);
 			return ;
 		}
 		else if(fadeinTimer > 0.0f)
 		{
 			// post fade-in
 			fadeinTimer -= Time.deltaTime;
-			uiimage.color = new Color(1.0f,1.0f,1.0f,1.0f - fadeinTimer/fadeinTime);
+			uitext.color = new Color(1.0f,1.0f,1.0f,1.0f - fadeinTimer/fadeinTime);
 			return;
 		}
 
@@ -132,7 +132,7 @@ public class UtilTextAnimation : MonoBehaviour {
 			float.TryParse(parse[2], out g);
 			float.TryParse(parse[3], out b);
 			float.TryParse(parse[4], out a);
-			uiimage.color = new Color(r,g,b,a);
+			uitext.color = new Color(r,g,b,a);
 		}
 		else if("move"==parse[0])
 		{
@@ -201,7 +201,7 @@ public class UtilTextAnimation : MonoBehaviour {
 		else if("text" == parse[0])
 		{
 			// 即適用			
-			this.uiimage.text = parse[1];
+			this.uitext.text = parse[1];
 		}
 		else if("interval" == parse[0])
 		{
