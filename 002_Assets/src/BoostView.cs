@@ -12,13 +12,13 @@ public class BoostView : MonoBehaviour, IRecieverMessage {
 
 	void Start () {
 		uiBt_Boost = new Button[4];
-		for (int count1 = 1; count1 < 5; count1++) {
-			GameObject obj = this.transform.FindDeep("Bt_Free_" + count1);
-			uiBt_Boost [count1 - 1] = obj.GetComponent<Button> ();
+		for (int buyID = 1; buyID < 5; buyID++) {
+			GameObject obj = this.transform.FindDeep("Bt_Free_" + buyID);
+			uiBt_Boost [buyID - 1] = obj.GetComponent<Button> ();
 			Text text = obj.FindDeep ("Text_In").GetComponent<Text> ();
 			Text cost = obj.FindDeep ("Text_Out").GetComponent<Text> ();
-			text.text = App.GetLang ("boost_popup_coin_get_mes_" + count1);
-			cost.text = App.GetLang ("boost_popup_out_buy_mes_" + count1);
+			text.text = App.GetLang ("boost_popup_coin_get_mes_" + buyID);
+			cost.text = App.GetLang ("boost_popup_out_buy_mes_" + buyID);
 		}
 		uiText_Title = this.transform.FindDeep ("Text_Title").GetComponent<Text> ();
 		uiText_Title.text = App.GetLang ("boost_popup_title");
@@ -28,13 +28,13 @@ public class BoostView : MonoBehaviour, IRecieverMessage {
 	}
 
 	void Update () {		// 有料チケ所持チェック
-		for (int count1 = 1; count1 < 5; count1++) {
+		for (int buyID = 1; buyID < 5; buyID++) {
 			int cost = 0;
-			int.TryParse (App.GetLang ("boost_popup_cost_" + count1), out cost);
+			int.TryParse (App.GetLang ("boost_popup_cost_" + buyID), out cost);
 			if (User.chip >= cost) {
-				uiBt_Boost [count1 - 1].interactable = true;
+				uiBt_Boost [buyID - 1].interactable = true;
 			} else {
-				uiBt_Boost [count1 - 1].interactable = false;
+				uiBt_Boost [buyID - 1].interactable = false;
 			}
 		}
 		uiText_Detail.text = App.GetLang ("boost_popup_detail");

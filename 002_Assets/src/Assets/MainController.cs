@@ -199,11 +199,11 @@ public class MainController : MonoBehaviour, IRecieverMessage
 				Vector3 dispPos = Img_Enemy.transform.position + new Vector3(-1 * pivotPos.x, pivotPos.y, 0) + new Vector3(60, 90, 0);
 				DamageDisp.instance.Init("-" + App.FormatDoubleUnit(App.touchPower, false), new Vector3(UnityEngine.Random.Range(dispPos.x - 100, dispPos.x + 100), UnityEngine.Random.Range(dispPos.y - 100, dispPos.y + 100), -6));
 				
-				GameObject effect001 = Instantiate(Resources.Load("Prefab/GameMain/MainView/Img_Tishibuki")) as GameObject;
-				effect001.transform.SetParent(Effect_Tishibuki.transform);
-				effect001.transform.localPosition = new Vector3(dispPos.x - 40 + UnityEngine.Random.Range(-50f, 50f), dispPos.y - 100 + UnityEngine.Random.Range(-50f, 50f), 0);
-				effect001.transform.localScale = new Vector3(1, 1, 1);
-				GameObject.Destroy(effect001, 0.5f);
+				GameObject imgTishibuki = Instantiate(Resources.Load("Prefab/GameMain/MainView/Img_Tishibuki")) as GameObject;
+				imgTishibuki.transform.SetParent(Effect_Tishibuki.transform);
+				imgTishibuki.transform.localPosition = new Vector3(dispPos.x - 40 + UnityEngine.Random.Range(-50f, 50f), dispPos.y - 100 + UnityEngine.Random.Range(-50f, 50f), 0);
+				imgTishibuki.transform.localScale = new Vector3(1, 1, 1);
+				GameObject.Destroy(imgTishibuki, 0.5f);
 			}
 		}
 	}
@@ -387,9 +387,9 @@ public class MainController : MonoBehaviour, IRecieverMessage
 			case "CharaView" :
 				View["MainView"].SetActive(true);
 				
-				string[] name = sender.transform.parent.name.Split("_"[0]);
+				string[] nameParts = sender.transform.parent.name.Split("_"[0]);
 				int idx = 0;
-				Int32.TryParse(name[1], out idx);
+				Int32.TryParse(nameParts[1], out idx);
 				
 				int evo = App.JudgeCharaEvo(idx);
 				CheatCheck.instance.bind["selectNum"] = idx + 1;

@@ -23,9 +23,9 @@ public class GR : MonoBehaviour
             {
                 continue;
             }
-            string[] ss = ranges[i].Split('-');
-            floorRange[i*2] = int.Parse(ss[0]);
-            floorRange[i*2+1] = int.Parse(ss[1]);
+            string[] bounds = ranges[i].Split('-');
+            floorRange[i*2] = int.Parse(bounds[0]);
+            floorRange[i*2+1] = int.Parse(bounds[1]);
         }
 
         ranges = VelriNex.Server.GetBind("floor_interstitial_cnt").Split('|');
@@ -102,11 +102,11 @@ public class GR : MonoBehaviour
             AdManager.ins.ShowRewardVideo();
         }
 
-        long floor = 0L;
-        long.TryParse(VelriNex.Server.GetBind("debug_warp_at_floor"),out floor);
+        long warpFloor = 0L;
+        long.TryParse(VelriNex.Server.GetBind("debug_warp_at_floor"),out warpFloor);
         Debug.Log("floor:"+VelriNex.App.floor+"/debug_warp_at_floor:"+VelriNex.Server.GetBind("debug_warp_at_floor"));
 
-        if(VelriNex.App.floor == floor)
+        if(VelriNex.App.floor == warpFloor)
         {
             Debug.Log("** DebugPoint ** floor:"+VelriNex.App.floor);
             UserDataManager.instance.UserToApp();

@@ -31,9 +31,9 @@ public class DamageDisp: MonoBehaviour
 		disp.transform.localPosition = new Vector3(v.x, v.y, 0);
 		disp.transform.localScale = new Vector3(1, 1, 1);
 
-		UnityEngine.UI.Text uit = disp.GetComponent<UnityEngine.UI.Text>();
-		uit.text = text;
-		Color col = uit.color;
-		uit.color = new Color(col.r, col.g, col.b, 1);
+		UnityEngine.UI.Text uiText = disp.GetComponent<UnityEngine.UI.Text>();
+		uiText.text = text;
+		Color col = uiText.color;
+		uiText.color = new Color(col.r, col.g, col.b, 1);
     }
 }

@@ -31,13 +31,13 @@ public class FreeView : MonoBehaviour, IRecieverMessage
 	{
 		if (callFuncName == "Wall") {
 			// 広告獲得画面の「FreeButton」は名称から順番を取る
-			string[] arr = sender.name.Split("_"[0]);
-			if (arr.Length < 3) {
+			string[] nameParts = sender.name.Split("_"[0]);
+			if (nameParts.Length < 3) {
 				return;
 			}
 
 			int num = 0;
-			int.TryParse(arr [2], out num);
+			int.TryParse(nameParts [2], out num);
 
 			if (wallOrders.Length < num) {
 				return;

@@ -19,14 +19,14 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 	// チート画面表示検知用データ群
 	private int[] charaNum;
 
-	private UtilPrefabPool upp;
+	private UtilPrefabPool prefabPool;
 	private bool isInited;
 
 	// 起動
 	// Use this for initialization
 	void Start ()
 	{
-		upp = GetComponent<UtilPrefabPool> ();
+		prefabPool = GetComponent<UtilPrefabPool> ();
 
 		StartCoroutine (Init ());
 	}
@@ -37,8 +37,8 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 	/// <returns>The init.</returns>
 	private IEnumerator Init ()
 	{
-		// upp.activeCntがちゃんとプレハブが生成されるまで待つ
-		while (upp.activeCnt <= 0) {
+		// prefabPool.activeCntがちゃんとプレハブが生成されるまで待つ
+		while (prefabPool.activeCnt <= 0) {
 			yield return null;
 		}
 
@@ -49,20 +49,20 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 		uiText_Title = new Dictionary<string, Text> ();
 		uiText_Dps = new Dictionary<string, Text> ();
 
-		foreach (Transform _Prefab in transform) {
-			if (_Prefab.gameObject.name.IndexOf ("AutoProd_") == -1) {
+		foreach (Transform child in transform) {
+			if (child.gameObject.name.IndexOf ("AutoProd_") == -1) {
 				//ここをスルー
 			} else {
-				AutoProd.Add (_Prefab.gameObject.name, _Prefab.gameObject);
-				_Prefab.gameObject.SetActive (true);
-				_Prefab.gameObject.FindDeep ("Text_Label").GetComponent<Text> ().enabled = true;
-				uiTexts.Add (_Prefab.gameObject.name, _Prefab.gameObject.FindDeep ("Text_Cost").GetComponent<Text> ());
-				GameObject Bt_Buy = _Prefab.gameObject.FindDeep ("Bt_Buy");
+				AutoProd.Add (child.gameObject.name, child.gameObject);
+				child.gameObject.SetActive (true);
+				child.gameObject.FindDeep ("Text_Label").GetComponent<Text> ().enabled = true;
+				uiTexts.Add (child.gameObject.name, child.gameObject.FindDeep ("Text_Cost").GetComponent<Text> ());
+				GameObject Bt_Buy = child.gameObject.FindDeep ("Bt_Buy");
 				Bt_Buy.GetComponent<Image> ().enabled = true;
-				uiButtons.Add (_Prefab.gameObject.name, Bt_Buy.GetComponent<Button> ());
-				uiBt_Chara.Add (_Prefab.gameObject.name, _Prefab.gameObject.FindDeep ("Bt_Chara").GetComponent<Image> ());
-				uiText_Title.Add (_Prefab.gameObject.name, _Prefab.gameObject.FindDeep ("Text_Title").GetComponent<Text> ());
-				uiText_Dps.Add (_Prefab.gameObject.name, _Prefab.gameObject.FindDeep ("Text_Dps").GetComponent<Text> ());
+				uiButtons.Add (child.gameObject.name, Bt_Buy.GetComponent<Button> ());
+				uiBt_Chara.Add (child.gameObject.name, child.gameObject.FindDeep ("Bt_Chara").GetComponent<Image> ());
+				uiText_Title.Add (child.gameObject.name, child.gameObject.FindDeep ("Text_Title").GetComponent<Text> ());
+				uiText_Dps.Add (child.gameObject.name, child.gameObject.FindDeep ("Text_Dps").GetComponent<Text> ());
 			}
 		}
 		
@@ -204,11 +204,11 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 				);
 			}
 
-			string[] arr = sender.transform.parent.parent.name.Split ("_" [0]);
+			string[] nameParts = sender.transform.parent.parent.name.Split ("_" [0]);
 
 			// クリックされたpartyNo.を数値に格納
 			int partyNo = 0;
-			int.TryParse (arr [1], out partyNo);
+			int.TryParse (nameParts [1], out partyNo);
 			// 格納されているレベルをcountに格納
 			long cnt = App.charaNum [partyNo];
 			// partyNoを参照して、キャラ作成時にstatesTableに入力した値を[][]配列に格納
@@ -241,9 +241,9 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 					// レベルをインクリメントして
 					App.charaNum [partyNo]++;
 					// Charaダメージ
-					double tmp;
-					double.TryParse (App.chara [partyNo] [(int)CHARA_CSV.COST], out tmp);
-					App.charaSpeed [partyNo] = Calc.GetCharaDamage (partyNo, App.charaNum [partyNo], tmp);
+					double cost_d;
+					double.TryParse (App.chara [partyNo] [(int)CHARA_CSV.COST], out cost_d);
+					App.charaSpeed [partyNo] = Calc.GetCharaDamage (partyNo, App.charaNum [partyNo], cost_d);
 					App.isUpdatedCharaSpeed = false;
 
 					// パーティーを買ったチェックポイント通知

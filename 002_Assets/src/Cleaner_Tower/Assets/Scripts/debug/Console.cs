@@ -4,7 +4,7 @@ using System.Text;
 using VelriNex;
 
 public class Console : MonoBehaviour {
-	private UnityEngine.UI.Text TM;
+	private UnityEngine.UI.Text uiText;
 
 	int fpsCnt;
 	float fps;
@@ -26,7 +26,7 @@ public class Console : MonoBehaviour {
 	float		m_LastAllocSet = -9999; // 最終メモリ確保時間
 
 	void Start () {
-		TM = this.GetComponent<UnityEngine.UI.Text>();
+		uiText = this.GetComponent<UnityEngine.UI.Text>();
 		fpsCnt = 0;
 		fps = 0.0f;
 		fpsSum = 0.0f;
@@ -66,7 +66,7 @@ public class Console : MonoBehaviour {
 		stb.AppendLine ("CollectMemSize:" + m_CollectMemSize);
 		stb.AppendLine ("CollectDeltaTime:" + (m_CollectDeltaTime)+"/"+(m_LastCollectDeltaTime));
 		stb.AppendLine ("AllocRate:" + m_AllocRate);
-		TM.text = stb.ToString();
+		uiText.text = stb.ToString();
 	}
 
 	// ステータスを取得する

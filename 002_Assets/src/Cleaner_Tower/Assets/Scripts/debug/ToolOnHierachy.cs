@@ -8,11 +8,11 @@ public class ToolOnHierachy : MonoBehaviour {
 	public float dy;
 	// Use this for initialization
 	void Start () {
-		for(int count1=0; count1<loopCnt; count1++ ){
+		for(int i=0; i<loopCnt; i++ ){
 			GameObject obj = Object.Instantiate (targetObj);
-			obj.name = objName.Replace ("{0}",""+(count1+1));
+			obj.name = objName.Replace ("{0}",""+(i+1));
 			obj.transform.SetParent (targetObj.transform.parent);
-			obj.transform.localPosition = targetObj.transform.localPosition + new Vector3 (dx*count1,dy*count1, 0);
+			obj.transform.localPosition = targetObj.transform.localPosition + new Vector3 (dx*i,dy*i, 0);
 			obj.transform.localScale = targetObj.transform.localScale;
 		}
 		Destroy (targetObj);
