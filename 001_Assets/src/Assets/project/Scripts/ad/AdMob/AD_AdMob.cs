@@ -173,15 +173,15 @@ public class AD_AdMob : MonoBehaviour {
     public void RequestInterstitial(string key)
     {
         if (!interstitialID.ContainsKey(key)) return;
-        InterstitialAd a = new InterstitialAd(interstitialID[key]);
-        a.OnAdLoaded += HandleInterstitialLoaded;
-        a.OnAdFailedToLoad += HandleInterstitialFailedToLoad;
-        a.OnAdOpening += HandleInterstitialOpened;
-        a.OnAdClosed += HandleInterstitialClosed;
-        a.OnAdLeavingApplication += HandleInterstitialLeftApplication;
-        a.LoadAd(createAdRequest());
-        if (interstitial.ContainsKey(key)) interstitial[key] = a;
-        else interstitial.Add(key, a);
+        InterstitialAd interstitialAd = new InterstitialAd(interstitialID[key]);
+        interstitialAd.OnAdLoaded += HandleInterstitialLoaded;
+        interstitialAd.OnAdFailedToLoad += HandleInterstitialFailedToLoad;
+        interstitialAd.OnAdOpening += HandleInterstitialOpened;
+        interstitialAd.OnAdClosed += HandleInterstitialClosed;
+        interstitialAd.OnAdLeavingApplication += HandleInterstitialLeftApplication;
+        interstitialAd.LoadAd(createAdRequest());
+        if (interstitial.ContainsKey(key)) interstitial[key] = interstitialAd;
+        else interstitial.Add(key, interstitialAd);
     }
 
     void Start()
