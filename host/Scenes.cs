@@ -63,7 +63,7 @@ public static class Scenes
 	{
 		var root = Obj("TitleController");
 		var bg = Img("Bt_Bg", root).gameObject;
-		Add<BoxCollider2D>(bg).size = new Vector2(640, 1136);
+		Add<BoxCollider2D>(bg).size = new Vector2(CameraUtility.gameScreenWidth, CameraUtility.gameScreenHeight);
 		Add<MessageSender>(bg).target = root;
 		Add<TitleView>(root).uiImage_Tap = Img("Img_Tap", root);
 		Add<TitleModel>(root);
@@ -88,7 +88,7 @@ public static class Scenes
 		// メイン画面（GR より先に Start する）
 		var main = Obj("MainView", canvas);
 		var bg = Img("Bt_Bg", main).gameObject;
-		Add<BoxCollider2D>(bg).size = new Vector2(640, 1136);
+		Add<BoxCollider2D>(bg).size = new Vector2(CameraUtility.gameScreenWidth, CameraUtility.gameScreenHeight);
 		Send(bg, canvas, "OnTapDamage");
 		var enemy = Img("Img_Enemy", main);
 		enemy.sprite = Resources.Load<Sprite>("Image/boss/chara1/1chara1_1_1");
