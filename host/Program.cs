@@ -66,8 +66,12 @@ public static class Program
 		if (words.Length == 0) return string.Empty;
 		switch (words[0])
 		{
-			case "tap": return Tap(words[1]);
-			case "wait": Runtime.Frames((int)(float.Parse(words[1]) * 30)); return Show();
+			case "tap": if (words.Length > 1) return Tap(words[1]); break;
+			case "wait":
+				float seconds;
+				if (words.Length < 2 || !float.TryParse(words[1], out seconds)) break;
+				Runtime.Frames((int)(seconds * 30));
+				return Show();
 			case "yes":
 			case "no":
 				if (DialogManager.instance.OpenDialogs.Count == 0) return "no dialog is open";
@@ -77,11 +81,14 @@ public static class Program
 			case "pause": Runtime.Pause(true); return "paused";
 			case "resume":
 				// resume 秒数：その間アプリを離れていたことにする
-				if (words.Length > 1) server.clockOffset += long.Parse(words[1]);
+				long away = 0;
+				if (words.Length > 1 && !long.TryParse(words[1], out away)) break;
+				server.clockOffset += away;
 				Runtime.Pause(false);
 				Runtime.Frames(60);
 				return Show();
 			case "send":
+				if (words.Length < 3) break;
 				var target = GameObject.Find(words[1]);
 				if (target == null) return "no object " + words[1];
 				if (words.Length > 3) target.SendMessage(words[2], words[3]);

@@ -35,6 +35,8 @@ public class GameTests
 	{
 		Play.Boot();
 		Assert.Contains("Img_Tap", Play.Run("show"));
+		foreach (var half in new[] { "tap", "wait", "wait soon", "resume later", "send Bt_Bg" })
+			Assert.StartsWith("commands:", Play.Run(half));
 		Play.Run("tap Bt_Bg");
 		Assert.NotEqual("Title", Application.loadedLevelName);
 	}
