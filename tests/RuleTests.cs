@@ -193,6 +193,32 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void ASecondDamageDispGoesAndAtMostThirtyDamageNumbersShowUntilTheyGo()
+	{
+		Play.ToGame();
+		var disp = DamageDisp.instance;
+		new GameObject("DamageDisp2").AddComponent<DamageDisp>();
+		Runtime.Frame();
+		Assert.True(disp && DamageDisp.instance == disp);
+		Func<int> shown = () => UnityEngine.Object.FindObjectsOfType<DamageDispNum>().Length;
+		for (int round = 0; round < 2; round++) // 上限で断られた数字が、空きを二度返さない
+		{
+			for (int i = 0; i < 40; i++) disp.Init("-1", Vector3.zero);
+			Runtime.Frames(2);
+			Assert.Equal(30, shown());
+			Play.Run("wait 3");
+			Assert.Equal(0, shown());
+		}
+		for (int i = 0; i < 30; i++) disp.Init("-1", Vector3.zero);
+		Runtime.Frame();
+		Application.LoadLevel(Scenes.GameScene); // 出ている数字はシーンと一緒に消える
+		Runtime.Frames(2);
+		DamageDisp.instance.Init("-1", Vector3.zero);
+		Runtime.Frame();
+		Assert.Equal(1, shown());
+	}
+
+	[Fact]
 	public void TheIndicatorPausesAllButTheManagersAndRestoresOnlyWhatItStopped()
 	{
 		Play.ToGame();

@@ -15,7 +15,7 @@ public class DamageDisp: MonoBehaviour
     {
     	if (null!=DamageDisp.instance)
 		{
-	    	GameObject.Destroy(DamageDisp.instance);
+	    	GameObject.Destroy(this);
     		return;
 	    }
 

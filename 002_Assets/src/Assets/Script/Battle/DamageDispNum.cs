@@ -18,7 +18,6 @@ public class DamageDispNum: MonoBehaviour
         dispcnt++;
         if(dispcnt>30)
         {
-            dispcnt--;
             GameObject.Destroy(this.gameObject);
             return;
         }
@@ -36,7 +35,6 @@ public class DamageDispNum: MonoBehaviour
     	lifetimer = lifetimer - Time.deltaTime;
     	if(lifetimer<0.0f)
     	{
-            dispcnt--;
     		GameObject.Destroy(this.gameObject);
     		return ;
     	}
@@ -48,5 +46,11 @@ public class DamageDispNum: MonoBehaviour
         this.transform.localScale = new Vector3(1,1,1);
 
         uitext.color = new Color(uitext.color.r, uitext.color.g, uitext.color.b, lifetimer/2.0f);
+    }
+
+    // 消えたら（寿命、表示数の上限、シーンの切り替え）表示数から外す
+    void OnDestroy()
+    {
+        dispcnt--;
     }
 }
