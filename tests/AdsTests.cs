@@ -63,6 +63,12 @@ public class AdsTests
 		Assert.False(Play.Logged("InterstitialAd.LoadAd"));
 		Play.Run("tap Bt_Status");
 		AdShownWhileThePlayWaits("trans_inter");
+		Server.bind.Remove("trans_interstitial_cnt"); // 設定がなければ 5 回ごとのまま
+		int loads = Play.log.Count(l => l.Contains("InterstitialAd.LoadAd"));
+		Play.Run("tap Bt_Close_StatusView");
+		Play.Run("tap Bt_Status");
+		Play.Run("wait 1");
+		Assert.Equal(loads, Play.log.Count(l => l.Contains("InterstitialAd.LoadAd")));
 	}
 
 	[Fact]

@@ -287,7 +287,7 @@ public class MainController : MonoBehaviour, IRecieverMessage
 				break;
 			case "PartyView" :
 				// 画面遷移時、広告処理
-				Int32.TryParse(Server.GetBind("trans_interstitial_cnt", 0), out interstitial_cnt);
+				if (!Int32.TryParse(Server.GetBind("trans_interstitial_cnt", 0), out interstitial_cnt)) interstitial_cnt = 5;
 				if (adCounterOnFooterButton >= interstitial_cnt)
 				{
 					if(AdManager.ins != null)
@@ -320,7 +320,7 @@ public class MainController : MonoBehaviour, IRecieverMessage
 				break;
 			case "ItemView" :
 				// 画面遷移時、広告処理
-				Int32.TryParse(Server.GetBind("trans_interstitial_cnt", 0), out interstitial_cnt);
+				if (!Int32.TryParse(Server.GetBind("trans_interstitial_cnt", 0), out interstitial_cnt)) interstitial_cnt = 5;
 				if (adCounterOnFooterButton >= interstitial_cnt)
 				{
 					if(AdManager.ins != null)
@@ -353,7 +353,7 @@ public class MainController : MonoBehaviour, IRecieverMessage
 				break;
 			case "StatusView" :
 				// 画面遷移時、広告処理
-				Int32.TryParse(Server.GetBind("trans_interstitial_cnt", 0), out interstitial_cnt);
+				if (!Int32.TryParse(Server.GetBind("trans_interstitial_cnt", 0), out interstitial_cnt)) interstitial_cnt = 5;
 				if (adCounterOnFooterButton >= interstitial_cnt)
 				{
 					if(AdManager.ins != null)
