@@ -28,6 +28,20 @@ public class GameTests
 		Assert.True(ManagerManager.instance.isInitedAllManager);
 		Assert.True(AdManager.instance.isInited);
 		Play.NoErrors();
+
+		// 定数ファイルが落とせなくても、その前に読んだ言語ファイルを定数として読まない
+		string src = Play.serverData, data = Path.Combine(Play.dataPath, "server");
+		foreach (var file in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(data + file.Substring(src.Length)));
+			File.Copy(file, data + file.Substring(src.Length));
+		}
+		File.Delete(Path.Combine(data, "spapp_gp/legendhero/in_game_const.txt"));
+		var noConst = GameServer.Start(0, data);
+		Play.Boot(SystemLanguage.English, noConst);
+		noConst.Stop();
+		Assert.True(Play.Logged("in_game_const読み込み失敗"));
+		Assert.Empty(App.num);
 	}
 
 	[Fact]

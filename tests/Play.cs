@@ -13,6 +13,7 @@ using Xunit;
 public static class Play
 {
 	public static readonly GameServer server;
+	public static readonly string serverData;
 	public static readonly List<string> log = new List<string>();
 	public static string dataPath;
 
@@ -20,22 +21,23 @@ public static class Play
 	{
 		var dir = AppDomain.CurrentDomain.BaseDirectory;
 		while (!Directory.Exists(Path.Combine(dir, "data", "spapp_gp"))) dir = Path.GetDirectoryName(dir);
-		server = GameServer.Start(0, Path.Combine(dir, "data"));
+		serverData = Path.Combine(dir, "data");
+		server = GameServer.Start(0, serverData);
 		Program.server = server;
 		Runtime.log = TextWriter.Null;
 		Application.logMessageReceived += (message, trace, type) => log.Add(type == LogType.Log ? message : type + ": " + message);
 	}
 
 	// 新しい端末で起動してタイトルまで
-	public static void Boot(SystemLanguage language = SystemLanguage.English)
+	public static void Boot(SystemLanguage language = SystemLanguage.English, GameServer from = null)
 	{
 		dataPath = Path.Combine(Path.GetTempPath(), "legendhero-test-" + Guid.NewGuid().ToString("N"));
 		Runtime.deviceId = Guid.NewGuid().ToString("N");
-		Restart(language);
+		Restart(language, from);
 	}
 
 	// 同じ端末のまま再起動
-	public static void Restart(SystemLanguage language = SystemLanguage.English)
+	public static void Restart(SystemLanguage language = SystemLanguage.English, GameServer from = null)
 	{
 		log.Clear();
 		// 新しいプロセスと同じに：ゲームとプラグインの static を既定値にしてから初期化子を走らせ直す
@@ -47,7 +49,7 @@ public static class Play
 				if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 			if (type.TypeInitializer != null) type.TypeInitializer.Invoke(null, null);
 		}
-		Program.Boot(server.Url, dataPath, language);
+		Program.Boot((from ?? server).Url, dataPath, language);
 	}
 
 	// タイトルをタップしてゲーム画面へ

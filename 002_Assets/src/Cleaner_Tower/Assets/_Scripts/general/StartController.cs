@@ -72,6 +72,7 @@ public class StartController : MonoBehaviour
             if (www.error != null)
             {
                 Debug.LogError("in_game_const読み込み失敗");
+                csvText = string.Empty;
             }
             else
             {
@@ -87,6 +88,7 @@ public class StartController : MonoBehaviour
             if (www.error != null)
             {
                 Debug.LogError("tableItem読み込み失敗");
+                csvText = string.Empty;
             }
             else
             {
@@ -102,6 +104,7 @@ public class StartController : MonoBehaviour
             if (www.error != null)
             {
                 Debug.LogError("tableProd読み込み失敗");
+                csvText = string.Empty;
             }
             else
             {
@@ -117,6 +120,7 @@ public class StartController : MonoBehaviour
             if (www.error != null)
             {
                 Debug.LogError("tableFloor読み込み失敗");
+                csvText = string.Empty;
             }
             else
             {
