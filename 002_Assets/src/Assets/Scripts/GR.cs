@@ -148,9 +148,9 @@ public class GR : MonoBehaviour
             goldEffectCnt = 0;
             if(VelriNex.App.enemyEvo >= 1)
             {
-                goldEffectMax = UnityEngine.Random.Range(5,6);
+                goldEffectMax = UnityEngine.Random.Range(5,7);
             }else{
-                goldEffectMax = UnityEngine.Random.Range(1,2);
+                goldEffectMax = UnityEngine.Random.Range(1,3);
             }
         }
         if(goldEffectCnt < goldEffectMax)
