@@ -75,6 +75,16 @@ public class SystemTests
 		Runtime.Frame();
 		Assert.Contains(Play.log, l => l.StartsWith("Could not find file") && l.Contains("se/cancel.wav"));
 		Assert.False(Play.Logged("AudioSource.Play: se/cancel.wav"));
+
+		File.Copy(Path.Combine(Play.dataPath, "se/ok.wav"), Path.Combine(Play.dataPath, "se/cancel.wav"));
+		SoundManager.instance.Play("se/cancel.wav", false); // 失敗したものは読み直し、読み込み中は二度読まない
+		SoundManager.instance.Play("se/cancel.wav", false);
+		Runtime.Frames(2);
+		Assert.Single(Play.log, l => l == "AudioSource.Play: se/cancel.wav");
+
+		SoundManager.instance.volume.Voice = 0.5f;
+		Runtime.Frame();
+		Assert.Equal(4, SoundManager.instance.GetComponents<AudioSource>().Count(a => a.volume == 0.5f));
 	}
 
 	[Fact]

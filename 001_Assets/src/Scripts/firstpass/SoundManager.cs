@@ -53,7 +53,7 @@ public class SoundManager : MonoBehaviour
                     }
                     else
                     {
-                        PlaySE(Resources.Load<AudioClip>("SE" + name));
+                        PlaySE(Resources.Load<AudioClip>("SE/" + name));
                     }
                     return;
                 }
@@ -63,6 +63,7 @@ public class SoundManager : MonoBehaviour
                 if (clips[path] == null)
                 {
                     Debug.Log("読み込み中:" + path);
+                    return;
                 }
                 else
                 {
@@ -92,6 +93,7 @@ public class SoundManager : MonoBehaviour
             if (www.error != null)
             {
                 Debug.Log(www.error);
+                clips.Remove(path);
             }
             else
             {
@@ -155,6 +157,10 @@ public class SoundManager : MonoBehaviour
         foreach (AudioSource source in SEsources)
         {
             source.volume = volume.SE;
+        }
+        foreach (AudioSource source in VoiceSources)
+        {
+            source.volume = volume.Voice;
         }
     }
 
