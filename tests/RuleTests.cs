@@ -189,6 +189,9 @@ public class RuleTests
 		Assert.Equal(Math.Pow(2, 12), Calc.GetEnemyHP(11));
 		Assert.Equal(Math.Pow(2, 13 + 3), Calc.GetEnemyHP(12)); // special_boss_floor から level 分強い
 		Assert.Equal(Math.Pow(2, 16 + 3) * 3, Calc.GetEnemyHP(15));
+		Server.SetBind(LangConf); // 設定がなければ 50 階から 15 段強い
+		Assert.Equal(Math.Pow(2, 50), Calc.GetEnemyHP(49));
+		Assert.Equal(Math.Pow(2, 52 + 15), Calc.GetEnemyHP(51));
 		App.num = num; Server.bind = bind; Server.useKeyCheck = keys;
 	}
 

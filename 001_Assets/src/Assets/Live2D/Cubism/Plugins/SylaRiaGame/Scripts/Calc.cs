@@ -44,9 +44,9 @@ namespace VelriNex {
 
 		public static double GetEnemyHP(long floor){
 			int spFloor = 50;
-			int.TryParse (Server.GetBind ("special_boss_floor"),out spFloor);
+			if (!int.TryParse (Server.GetBind ("special_boss_floor"),out spFloor)) spFloor = 50;
 			int spLv = 15;
-			int.TryParse (Server.GetBind("special_boss_level"),out spLv);
+			if (!int.TryParse (Server.GetBind("special_boss_level"),out spLv)) spLv = 15;
 
 			double v = 0;
 			long f = floor;
