@@ -29,6 +29,11 @@ public class GameTests
 		Assert.True(AdManager.instance.isInited);
 		Play.NoErrors();
 
+		string icon = Path.Combine(Play.dataPath, "share_icon.png"); // 落としたアイコンは次の起動で落とし直さない
+		File.WriteAllText(icon, "kept");
+		Play.Restart();
+		Assert.Equal("kept", File.ReadAllText(icon));
+
 		// 定数ファイルが落とせなくても、その前に読んだ言語ファイルを定数として読まない
 		string src = Play.serverData, data = Path.Combine(Play.dataPath, "server");
 		foreach (var file in Directory.GetFiles(src, "*", SearchOption.AllDirectories))

@@ -135,8 +135,12 @@ public class SystemTests
 			Server.AMS_CHIP_API = url;
 			bool? result = null;
 			ServerManager.instance.ChipAPI("use", 0, res => result = res);
+			Server.AMS_TIME = url;
+			bool? timeResult = null;
+			ServerManager.instance.StartCoroutine(ServerManager.instance.GetNowTime(res => timeResult = res));
 			Runtime.Frames(3);
 			Assert.False(result);
+			Assert.False(timeResult);
 			Assert.EndsWith("Could you check your network environment again? [yes]", Play.Run("show"));
 		}
 	}

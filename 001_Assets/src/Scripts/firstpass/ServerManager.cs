@@ -91,7 +91,7 @@ public class ServerManager: MonoBehaviour
     //--2014/12/28 近代化
     public void DownloadImage(string downloadPath, string outputPath, string ext = ".png")
     {
-        string localPath = Application.persistentDataPath + "/" + outputPath;
+        string localPath = Application.persistentDataPath + "/" + outputPath + ext;
         string[] vals = outputPath.Split("/"[0]);
         string tmpDir = Application.persistentDataPath;
         for (int i = 0; i < vals.Length - 1; i++)
@@ -346,6 +346,7 @@ public class ServerManager: MonoBehaviour
 
             if (www.error != null)
             {
+                if (callback != null) callback(false);
                 yield break;
             }
             else
