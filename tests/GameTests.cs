@@ -87,6 +87,20 @@ public class GameTests
 		Assert.Contains("Img_Tishibuki(Clone)", screen);
 		Assert.True(Play.Logged("AudioSource.Play: se/touch.wav"));
 		Play.NoErrors();
+
+		// 重なった当たり判定では、親の下にあっても一番手前のものが選ばれる
+		var bg = GameObject.Find("Bt_Bg").transform.position;
+		var front = new GameObject("Front").AddComponent<BoxCollider2D>();
+		front.size = new Vector2(100, 100);
+		front.transform.SetParent(new GameObject("FrontParent").transform);
+		front.transform.parent.position = new Vector3(bg.x, bg.y, bg.z - 10);
+		front.transform.localPosition = new Vector3(0, 0, 9);
+		var point = Camera.main.WorldToScreenPoint(bg);
+		Input.SetMouse(point, true);
+		Runtime.Frame();
+		Assert.Same(front.gameObject, InputManager2.instance.obj);
+		Input.SetMouse(point, false);
+		Runtime.Frame();
 	}
 
 	[Fact]

@@ -32,7 +32,7 @@ public class InputManager2 : MonoBehaviour {
 			for(int i = 0 ; i < hit.Length ; ++i) {
 				if(hit[i]) {
 					if(obj != null) {
-						if(obj.transform.position.z <= hit[i].transform.localPosition.z) {
+						if(obj.transform.position.z <= hit[i].transform.position.z) {
 							continue;
 						}
 					}
