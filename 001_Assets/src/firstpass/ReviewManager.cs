@@ -413,6 +413,7 @@ public class ReviewManager : MonoBehaviour
             Debug.Log("Reset nowStartUpCnt");
             PlayerPrefs.SetInt("nowStartUpCnt", 0);
             PlayerPrefs.SetString("limitLeadTime", "" + (nowTime + dt));
+            callback(false);
         }
     }
 
