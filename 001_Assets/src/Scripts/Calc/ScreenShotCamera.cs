@@ -24,6 +24,7 @@ public class ScreenShotCamera : MonoBehaviour {
 		tex.ReadPixels(new Rect(0, 0, w, h), 0, 0);
 		tex.Apply();
 		File.WriteAllBytes(Application.persistentDataPath + "/Img/src.png", tex.EncodeToPNG());
+		Destroy(tex);
 
 		callback(true);
 	}
