@@ -123,11 +123,40 @@ public class AdsTests
 		Assert.Equal(new[] { "BannerView.Show " + banner, "BannerView.Hide " + banner, "BannerView.Show adx-banner",
 			"BannerView.Hide adx-banner", "InterstitialAd.Show adx-inter" },
 			Play.log.Skip(from).Where(l => l.Contains(".Show ") || l.Contains(".Hide ")).Select(l => l.Substring(8)));
-		admob.HideInterstitialADX();
+		admob.ShowBannerADX("adx-banner2"); // the next ADX ads destroy the ones before them
+		admob.ShowInterstitialADX("adx-inter2");
+		Assert.True(Play.Logged("[AdMob] BannerView.Destroy adx-banner"));
 		Assert.True(Play.Logged("[AdMob] InterstitialAd.Destroy adx-inter"));
+		Assert.True(Runtime.RunUntil(() => !Indicator.activeSelf && GameRuns, 1));
+		admob.HideInterstitialADX();
+		Assert.True(Play.Logged("[AdMob] InterstitialAd.Destroy adx-inter2"));
 		Play.Run("wait 4"); // past the ADX time-out, which leaves a shown ad alone
 		Assert.False(Indicator.activeSelf);
 		Assert.True(GameRuns);
+	}
+
+	[Fact]
+	public void ABannerThatFailsIsReplacedAndAFailedRewardVideoStopsWaiting()
+	{
+		Play.ToGame();
+		var admob = AD_AdMob.ins;
+		admob.StartCoroutine(admob.ShowBanner());
+		admob.bannerID = string.Empty; // an ad without an ad unit id fails to load
+		admob.RequestBanner();
+		int from = Play.log.Count;
+		Play.Run("wait 3.5");
+		admob.bannerID = Server.GetBind("admob_banner");
+		Play.Run("wait 3.5");
+		var banners = Play.log.Skip(from).Where(l => l.Contains("BannerView.")).ToList();
+		Assert.Contains("[AdMob] BannerView.Destroy ", banners);
+		Assert.Contains("[AdMob] BannerView.LoadAd " + admob.bannerID, banners);
+		Assert.DoesNotContain(banners, l => l.Contains("BannerView.Hide"));
+
+		admob.rewardVideoID = string.Empty;
+		var video = admob.ShowRewardVideo();
+		Assert.True(Runtime.RunUntil(() => !video.MoveNext(), 1));
+		Assert.False(Play.Logged("RewardBasedVideoAd.Show"));
+		Assert.False(Indicator.activeSelf);
 	}
 
 	[Fact]

@@ -1,12 +1,13 @@
 // Stand-in for the Google Mobile Ads (AdMob) Unity SDK, namespace GoogleMobileAds.Api.
 // No ad service is reached: a requested ad loads at once (an interstitial on the next frame, as the
 // SDK's events come after LoadAd returns), a shown interstitial or reward video is closed right after it
-// opens, and a finished reward video pays the fixed reward below.
+// opens, and a finished reward video pays the fixed reward below. A banner or reward video without an ad
+// unit id fails to load on the next frame.
 using System;
 using System.Collections;
 using UnityEngine;
 
-// 失敗やアプリ離脱はここでは起きない
+// アプリ離脱はここでは起きない
 #pragma warning disable 0067
 
 namespace GoogleMobileAds.Api {
@@ -55,7 +56,8 @@ namespace GoogleMobileAds.Api {
 
 		public void LoadAd(AdRequest request) {
 			Debug.Log("[AdMob] BannerView.LoadAd " + adUnitId);
-			if(OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
+			if(string.IsNullOrEmpty(adUnitId)) AdEvents.NextFrame(() => OnAdFailedToLoad(this, AdEvents.NoAdUnit));
+			else if(OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
 		}
 
 		public void Show() { Debug.Log("[AdMob] BannerView.Show " + adUnitId); }
@@ -105,6 +107,7 @@ namespace GoogleMobileAds.Api {
 	// SDK のイベントを次のフレームで呼ぶ
 	class AdEvents : MonoBehaviour {
 		static AdEvents runner;
+		public static readonly AdFailedToLoadEventArgs NoAdUnit = new AdFailedToLoadEventArgs { Message = "Invalid request: no ad unit id" };
 
 		public static void NextFrame(Action raise) {
 			if(runner == null) {
@@ -144,6 +147,7 @@ namespace GoogleMobileAds.Api {
 		public void LoadAd(AdRequest request, string adUnitId) {
 			Debug.Log("[AdMob] RewardBasedVideoAd.LoadAd " + adUnitId);
 			this.adUnitId = adUnitId;
+			if(string.IsNullOrEmpty(adUnitId)) { AdEvents.NextFrame(() => OnAdFailedToLoad(this, AdEvents.NoAdUnit)); return; }
 			loaded = true;
 			if(OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty);
 		}

@@ -24,6 +24,7 @@ public class AD_AdMob : MonoBehaviour {
     private InterstitialAd interADX;
 
     private bool isLoadedInterADX;
+    private bool isFailedRewardVideo;
     private float timeoutTimer = -1f;
 
     public IEnumerator ShowBanner()
@@ -48,12 +49,13 @@ public class AD_AdMob : MonoBehaviour {
         if (Server.GetBind("admode_inter") == "0") yield break;
 
         while (!isInited) yield return null;
+        isFailedRewardVideo = false;
         rewardBasedVideo.LoadAd(createAdRequest(), rewardVideoID);
 
         IndicatorManager.instance.Show(gameObject);
 
-        while (!rewardBasedVideo.IsLoaded()) yield return null;
-        rewardBasedVideo.Show();
+        while (!rewardBasedVideo.IsLoaded() && !isFailedRewardVideo) yield return null;
+        if (!isFailedRewardVideo) rewardBasedVideo.Show();
     }
 
     public void HideBanner()
@@ -74,6 +76,7 @@ public class AD_AdMob : MonoBehaviour {
     */
     public void ShowBannerADX(string key)
     {
+        if (bannerADX != null) bannerADX.Destroy();
         bannerADX = new BannerView(key, AdSize.SmartBanner, AdPosition.Bottom);
         bannerADX.OnAdLoaded += (object sender, EventArgs args) =>
         {
@@ -107,6 +110,7 @@ public class AD_AdMob : MonoBehaviour {
     */
     public void ShowInterstitialADX(string key)
     {
+        if (interADX != null) interADX.Destroy();
         interADX = new InterstitialAd(key);
         isLoadedInterADX = false;
         interADX.OnAdLoaded += (object sender, EventArgs args) =>
@@ -160,14 +164,15 @@ public class AD_AdMob : MonoBehaviour {
 
     public void RequestBanner()
     {
+        if (bannerView != null) bannerView.Destroy();
         bannerView = new BannerView(bannerID, AdSize.SmartBanner, AdPosition.Bottom);
         bannerView.OnAdLoaded += HandleAdLoaded;
         bannerView.OnAdFailedToLoad += HandleAdFailedToLoad;
-        bannerView.OnAdLoaded += HandleAdOpened;
+        bannerView.OnAdOpening += HandleAdOpened;
         bannerView.OnAdClosed += HandleAdClosed;
         bannerView.OnAdLeavingApplication += HandleAdLeftApplication;
         bannerView.LoadAd(createAdRequest());
-        bannerView.Hide();
+        if (!isBannerShow) bannerView.Hide();
     }
 
     public void RequestInterstitial(string key)
@@ -377,6 +382,7 @@ public class AD_AdMob : MonoBehaviour {
 
     public void HandleRewardBasedVideoFailedToLoad(object sender, AdFailedToLoadEventArgs args)
     {
+        isFailedRewardVideo = true;
         Interruption();
         ServerManager.instance.ServerErrorDialog();
         print("HandleRewardBasedVideoFailedToLoad event received with message: " + args.Message);
