@@ -99,6 +99,14 @@ public class SystemTests
 		Play.Run("yes");
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Empty(DialogManager.instance.OpenDialogs);
+
+		Play.Run("wait 1.1"); // 閉じて少したてば、また失敗したときにもう一度出る
+		for (int i = 0; i < 3 && DialogManager.instance.OpenDialogs.Count == 0; i++)
+		{
+			ServerManager.instance.ChipAPI("login", 0, null);
+			Runtime.Frames(3);
+		}
+		Assert.EndsWith("Could you check your network environment again? [yes]", Play.Run("show"));
 	}
 
 	[Fact]

@@ -238,6 +238,8 @@ public class ServerManager: MonoBehaviour
             isChipLock = true;
             StartCoroutine(_ChipAPI(chipQueue.Dequeue()));
         }
+        //--エラー表示を閉じてからの時間は毎フレーム減らす. しきい値を越えるのはエラーの時だけ(そこで再接続の失敗を数える)
+        if (timerServerError > Time.deltaTime) timerServerError -= Time.deltaTime;
     }
 
     //--2014/12/28 近代化
