@@ -18,9 +18,9 @@ public class SystemTests
 	}
 
 	// 失敗するチップ通信を、ダイアログが出るまで続ける
-	static string FailUntilDialog()
+	static string FailUntilDialog(int tries = 100)
 	{
-		for (int i = 0; i < 100 && DialogManager.instance.OpenDialogs.Count == 0; i++)
+		for (int i = 0; i < tries && DialogManager.instance.OpenDialogs.Count == 0; i++)
 		{
 			ServerManager.instance.ChipAPI("login", 0, null);
 			Runtime.Frames(2);
@@ -101,12 +101,7 @@ public class SystemTests
 		Assert.Empty(DialogManager.instance.OpenDialogs);
 
 		Play.Run("wait 1.1"); // 閉じて少したてば、また失敗したときにもう一度出る
-		for (int i = 0; i < 3 && DialogManager.instance.OpenDialogs.Count == 0; i++)
-		{
-			ServerManager.instance.ChipAPI("login", 0, null);
-			Runtime.Frames(3);
-		}
-		Assert.EndsWith("Could you check your network environment again? [yes]", Play.Run("show"));
+		Assert.EndsWith("Could you check your network environment again? [yes]", FailUntilDialog(3));
 	}
 
 	[Fact]
